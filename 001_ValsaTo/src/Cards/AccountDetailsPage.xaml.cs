@@ -130,7 +130,7 @@ namespace Cards
                 Aspect = Aspect.AspectFit,
                 IsOpaque = true,
                 HorizontalOptions = LayoutOptions.Start,
-                Source = ImageSource.FromResource("ValsaTo.img.emblemLoginPage.png", null)
+                Source = ImageSource.FromResource("ValsaTo.img.emblemLoginPage.png")
             };
 
 

@@ -10,6 +10,7 @@ using ValsaTo;
 using Cards.Data;
 using Cards.Utils;
 using NordaLia;
+using CardItemClass = Cards.Data.CardItemClass;
 
 namespace Cards
 {
@@ -1410,7 +1411,7 @@ namespace Cards
         {
             if (isActive) { return; }
             isActive = true;
-            App.RootPg.showSprItemViewDialog("0", Cards.Data.All.CardRuleTypes, OnChooseNewRuleType_Callback, mt: LocalesClass.GetMessage("ChooseRuleType"), pl: SlPopupPage, shdw: SlPopupShadowPage);
+            App.RootPg.showSprItemViewDialog("0", Cards.Data.All.CardRuleTypes, OnChooseNewRuleType_Callback, HeaderText: LocalesClass.GetMessage("ChooseRuleType"), slPopup: SlPopupPage, slShadow: SlPopupShadowPage);
             if (App.RootPg.IsWaitAfterPush)
                 await Task.Delay(ConfigClass.waitAfterPush);
             isActive = false;
@@ -1469,7 +1470,7 @@ namespace Cards
         {
             if (isActive) { return; }
             isActive = true;
-            App.RootPg.showSprItemViewDialog("0", Cards.Data.All.WorldCountries, OnChooseNewRuleCountry_Callback, mt: LocalesClass.GetMessage("ChooseCountry"), pl: SlPopupPage, shdw: SlPopupShadowPage);
+            App.RootPg.showSprItemViewDialog("0", Cards.Data.All.WorldCountries, OnChooseNewRuleCountry_Callback, HeaderText: LocalesClass.GetMessage("ChooseCountry"), slPopup: SlPopupPage, slShadow: SlPopupShadowPage);
             if (App.RootPg.IsWaitAfterPush)
                 await Task.Delay(ConfigClass.waitAfterPush);
             isActive = false;
@@ -1495,7 +1496,7 @@ namespace Cards
         {
             if (isActive) { return; }
             isActive = true;
-            App.RootPg.showSprItemViewDialog("0", Cards.Data.All.WorldCurrencies, OnChooseNewRuleCurrency_Callback, mt: LocalesClass.GetMessage("ChooseCurrency"), pl: SlPopupPage, shdw: SlPopupShadowPage);
+            App.RootPg.showSprItemViewDialog("0", Cards.Data.All.WorldCurrencies, OnChooseNewRuleCurrency_Callback, HeaderText: LocalesClass.GetMessage("ChooseCurrency"), slPopup: SlPopupPage, slShadow: SlPopupShadowPage);
             if (App.RootPg.IsWaitAfterPush)
                 await Task.Delay(ConfigClass.waitAfterPush);
             isActive = false;

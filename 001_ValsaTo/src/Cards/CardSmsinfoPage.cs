@@ -6,6 +6,7 @@ using Cards.Data;
 using DalroNo;
 using ValsaTo;
 using Xamarin.Forms;
+using CardItemClass = Cards.Data.CardItemClass;
 
 namespace Cards
 {

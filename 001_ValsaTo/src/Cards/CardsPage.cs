@@ -9,6 +9,7 @@ using DalroNo;
 
 using static Cards.Data.All;
 using Cards.Data;
+using CardItemClass = Cards.Data.CardItemClass;
 
 namespace Cards {
     public class CardsPage : ContentPage  {

@@ -14,6 +14,12 @@ namespace Cards
     /// </summary>
     static class LocalesClass
     {
+        public static string GetMessageUpperStart(string msgKey)
+        {
+            string txt = GetMessage(msgKey);
+            return txt.Substring(0, 1).ToUpper() + txt.Substring(1).ToLower();
+        }
+
         /// <summary>
         /// Returns the text for msgKey in the current language, or msgKey itself when that
         /// language's table has no such key. There is no fallback from one language table to the

@@ -1,4 +1,3 @@
-using PrgData70;
 using ValsaTo;
 using System;
 using System.Data;

@@ -183,7 +183,7 @@ namespace DalroNo
         /// Resets spacing, margin and padding to zero, then adds row and column definitions parsed
         /// from comma-separated specs. The grid passed in is changed and returned.
         /// </summary>
-        public static Grid CreatorGrid(Grid gr, string grColor, string lstrowset, string lstcolset, EventHandler grEv = null, string ltParams = null, bool isInisialHeight = false)
+        public static Grid CreatorGrid(this Grid gr, string grColor, string lstrowset, string lstcolset = "*", EventHandler grEv = null, string ltParams = null, bool isInisialHeight = false)
         {
             gr.ColumnSpacing = 0;
             gr.RowSpacing = 0;
@@ -265,7 +265,7 @@ namespace DalroNo
             return gr;
         }
 
-        public static ListView CreatorListView(ListView lv, string vHeight, string vColor = null, bool isRefresh = false)
+        public static ListView CreatorListView(this ListView lv, string vHeight, string vColor = null, bool isRefresh = false)
         {
             lv.VerticalOptions = LayoutOptions.FillAndExpand;
             lv.SeparatorVisibility = SeparatorVisibility.None;
@@ -286,7 +286,7 @@ namespace DalroNo
             return lv;
         }
 
-        public static StackLayout CreatorStack(StackLayout sl, string lbLayout = null, string lbColor = null, EventHandler ev = null, string tbBCommParam = null)
+        public static StackLayout CreatorStack(this StackLayout sl, string lbLayout = null, string lbColor = null, EventHandler ev = null, string tbBCommParam = null)
         {
             if (lbColor != null)
             {
@@ -353,7 +353,7 @@ namespace DalroNo
             }
         }
 
-        public static Label CreatorLabel(Label lb, string lbLayout, string lbColor, string lbFont, string tbStyle = null, string tbBProp = null,
+        public static Label CreatorLabel(this Label lb, string lbLayout, string lbColor, string lbFont, string tbStyle = null, string tbBProp = null,
             string tbText = null, string tbBCommParam = null, EventHandler ev = null, string tbBPropVisible = null)
         {
             lb.FontSize = PrgConstants.GetRealHeightSize(lbFont);
@@ -556,7 +556,7 @@ namespace DalroNo
         /// The colour and height default to "InputLine_Color" and 1. A width forces Start
         /// alignment. With no width, notEnd set to true leaves HorizontalOptions as they were.
         /// </summary>
-        public static BoxView CreatorEntryLine(BoxView enb, string encolor = null, int enheight = 0, string enwidth = null, bool notEnd = false)
+        public static BoxView CreatorEntryLine(this BoxView enb, string encolor = null, int enheight = 0, string enwidth = null, bool notEnd = false)
         {
 
             if (encolor != null)

@@ -10,6 +10,10 @@ namespace DalroNo
     /// </summary>
     internal static class PrgConstants
     {
+        // Message kinds of RootPage.showAppMessage2 (0 = MessageInfoView, 1 = ErrorView).
+        public const int MessageInfomation = 0;
+        public const int MessageError = 1;
+
         #region Цвета
         /// <summary>
         /// Expects at least one character: an empty string makes Substring(0, 1) throw, and null

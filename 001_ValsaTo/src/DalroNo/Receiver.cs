@@ -22,7 +22,7 @@ namespace DalroNo
             string WebMethod, 
             string serverUrl, 
             string jsonData, 
-            FormUrlEncodedContent formData)
+            HttpContent formData)
         {
             string resultStr = "";
             
@@ -138,7 +138,7 @@ namespace DalroNo
             string WebMethod,
             string serverUrl,
             string jsonData,
-            FormUrlEncodedContent formData)
+            HttpContent formData)
         {
             string resultStr = "";
 

@@ -748,15 +748,15 @@ namespace DalroNo
                         try
                         {
                             SprBin[i].imagelic = ImageSource.FromResource(
-                                "ValsaTo.img." + SprBin[i].name, null
+                                "ValsaTo.img." + SprBin[i].name
                                 );
                             SprBin[i].imagereturn = ImageSource.FromResource(
-                                "ValsaTo.img." + SprBin[i].namereturn, null
+                                "ValsaTo.img." + SprBin[i].namereturn
                                 );
                         }
                         catch { 
-                            SprBin[i].imagelic = ImageSource.FromResource("ValsaTo.img.btnCardStandart.png", null);
-                            SprBin[i].imagereturn = ImageSource.FromResource("ValsaTo.img.btnCardStandartRet.png", null);
+                            SprBin[i].imagelic = ImageSource.FromResource("ValsaTo.img.btnCardStandart.png");
+                            SprBin[i].imagereturn = ImageSource.FromResource("ValsaTo.img.btnCardStandartRet.png");
                         }
 						}
                 }

@@ -13,7 +13,7 @@ namespace NordaLia
         /// <summary>
         /// Returns only contacts that match the given ids, as filtered by the device side.
         /// </summary>
-        Task<List<PhoneContactInfo>> GetAllPhoneContactsAsync(IEnumerable<int> filterIds);
+        Task<List<PhoneContactInfo>> GetAllPhoneContactsAsync(IEnumerable<int> filterIds = null);
         
     }
 }

@@ -6,6 +6,7 @@ using DalroNo;
 using Cards;
 using Cards.Data;
 using Cards.Utils;
+using CardItemClass = Cards.Data.CardItemClass;
 
 namespace ValsaTo
 {

@@ -9,7 +9,6 @@ namespace ValsaTo
     using System.Collections.ObjectModel;
     using System.Net.Http;
     using Xamarin.Forms;
-    using static DalroNo.PrgItems;
 
     public class RequestPage : ContentPage
     {

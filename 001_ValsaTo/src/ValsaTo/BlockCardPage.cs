@@ -7,6 +7,7 @@ namespace ValsaTo
     using DalroNo;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
+    using CardItemClass = Cards.Data.CardItemClass;
 
     /// <summary>
     /// Page for blocking the selected card: the customer picks a reason, confirms, sees success or

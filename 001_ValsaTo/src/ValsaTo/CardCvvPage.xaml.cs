@@ -12,6 +12,7 @@ using System.Net.Http;
 using DalroNo;
 
 using Cards.Data;
+using CardItemClass = DalroNo.CardItemClass;
 
 namespace ValsaTo
 {
@@ -51,7 +52,7 @@ namespace ValsaTo
         public Grid StGrMain = CreatorClass.CreatorGrid(new Grid(), "ListInto_Background",
                                                                "10*,2*,78*",
                                                                @"*",
-                                     (string)null, (string)null, false);
+                                     null, (string)null, false);
         StackLayout CentralCreateSmscvv;
 
         StackLayout SlSourceData;
@@ -131,14 +132,14 @@ namespace ValsaTo
                         {
                             CreatorClass.CreatorLabel(new Label(), "HFE,HTC,VTC,FB",
                                     "CentralPanel_Text", "50", (string)null, (string)null, "*HdrAskSmscvv",
-                                    (string)null, (string)null, (string)null),
+                                    (string)null, null, (string)null),
                             CreatorClass.CreatorStack(new StackLayout
                             {
                                 HeightRequest = 10
                             }, "HFE"),
                             CreatorClass.CreatorLabel(new Label(), "HFE,HTC,VTC,FB",
                                     "CentralPanel_Text", "56", (string)null, (string)null, "*FeeSource",
-                                    (string)null, (string)null, (string)null),
+                                    (string)null, null, (string)null),
                             CreatorClass.CreatorStack(new StackLayout
                             {
                                 HeightRequest = 10

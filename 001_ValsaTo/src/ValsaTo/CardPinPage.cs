@@ -5,6 +5,7 @@ using Cards.Data;
 using DalroNo;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using CardItemClass = DalroNo.CardItemClass;
 
 namespace ValsaTo
 {

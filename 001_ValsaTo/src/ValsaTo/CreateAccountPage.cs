@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using DalroNo;
-using DalroNo.Services;
 using Cards;
 using Cards.Data;
 using Plugin.PayCards;

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using CardItemClass = Cards.Data.CardItemClass;
 
 namespace ValsaTo
 {
@@ -136,8 +137,8 @@ namespace ValsaTo
 
             // Основной Навигатор заголовка
             StSlNavigatePanel = new StandartNavigateTopPanel(
-                T: LocalesClass.GetMessage("DepositGuarantAdd"),
-                ClickFunc: OnButRetClicked
+                HeaderText: LocalesClass.GetMessage("DepositGuarantAdd"),
+                returnClick: OnButRetClicked
             );
 
             // Основной Навигатор заголовка 
@@ -147,16 +148,16 @@ namespace ValsaTo
             SlSourceData = new StandartItemSource("SourceBind",
                 out sHeaderSourceType, out sHeaderSelectNow, out sHeaderIcon, out sHeaderIconClose, out SlFirterSource, out sHeaderSelectted,
                 out CurrentSourceIcon, out CurrentSourceNumber, out CurrentSourceRest, out CurrentSourceCurrency, out CurrentSourceName, out StackLayoutCurrentSource,
-                ClickFunc: OnButSelectSourceClicked,
-                ClickFunc2: OnButCancelSourceClicked, BackColorName: "ListInto_Background");
+                evSelect: OnButSelectSourceClicked,
+                evClose: OnButCancelSourceClicked, sColor: "ListInto_Background");
 
             // Используем переключатель ИНН или Документ
             slRadioNotInn = new StandartSwitchButton(
-                BackColorNames: "List_Background",
-                Text: "DepositGuarantWarning3",
-                ActiveColorName: "CentralPanel_IconActive",
-                IsSelect: false,
-                WaitFinish: new StandartSwitchButton.WaitCallbackFunc(SetIdentData)
+                slColor: "List_Background",
+                slHeader: "DepositGuarantWarning3",
+                vTumbColor: "CentralPanel_IconActive",
+                swDefault: false,
+                extFun: new StandartSwitchButton.WaitCallbackFunc(SetIdentData)
             );
 
             // Ввод информации по заемщику
@@ -227,23 +228,23 @@ namespace ValsaTo
 
 
                                         CreatorClass.CreatorLabel(new Label(), "HFE,HTS,VTC,FB", "CentralPanel_Text", "46",
-                                            Text: "*FeeSource"),                  // Платить со счета
+                                            tbText: "*FeeSource"),                  // Платить со счета
                                         CreatorClass.CreatorStack(new StackLayout{HeightRequest = 10}, "HFE"),         // Отступ
 
                                         SlSourceData,  // Заголовок счета списания
 
                                         CreatorClass.CreatorStack(new StackLayout{HeightRequest = 10}, "HFE"),         // Отступ
                                         CreatorClass.CreatorLabel(new Label(), "HFE,HTS,VTC,FB", "CentralPanel_Text", "46",
-                                            Text: "*Fee"),                  // Комиссия
+                                            tbText: "*Fee"),                  // Комиссия
                                         lbAmountFee,
 
                                         CreatorClass.CreatorLabel(new Label(), "HFE,HTS,VTC,FB", "CentralPanel_Text", "46",
-                                            Text: "DepositGuarantWarning1"),          // Предупреждение
+                                            tbText: "DepositGuarantWarning1"),          // Предупреждение
 
                                         CreatorClass.CreatorStack(new StackLayout{HeightRequest = 10}, "HFE"),         // Отступ
 
                                         // Информация по открытию счета
-                                        CreatorClass.CreatorLabel(new Label(), "HFE,HTS,VTC,FB", "CentralPanel_Text", "50", Text: "DepositHeaderData"), // Платежная информация
+                                        CreatorClass.CreatorLabel(new Label(), "HFE,HTS,VTC,FB", "CentralPanel_Text", "50", tbText: "DepositHeaderData"), // Платежная информация
 
                                         entLastName,  // поле ввода фамилии
                                         CreatorClass.CreatorEntryLine(new BoxView()),                                       // линия
@@ -258,11 +259,11 @@ namespace ValsaTo
 
                                         CreatorClass.CreatorStack(new StackLayout{HeightRequest = 10}, "HFE"),              // Отступ
                                         CreatorClass.CreatorLabel(new Label(), "HFE,HTS,VTC,FB", "CentralPanel_Text", "46",
-                                            Text: "DepositGuarantWarning2"),          // Примечание
+                                            tbText: "DepositGuarantWarning2"),          // Примечание
                                         CreatorClass.CreatorStack(new StackLayout{HeightRequest = 10}, "HFE"),              // Отступ
 
                                         CreatorClass.CreatorLabel(new Label(), "HFE,HTS,VTC,FB", "CentralPanel_Text", "50",
-                                            Text: "ScheduleDateFinish"),                  // Дата окончания
+                                            tbText: "ScheduleDateFinish"),                  // Дата окончания
                                         lbDateFinish,                                       // Дата окончания
 
                                         new StackLayout { HeightRequest = 10, HorizontalOptions = LayoutOptions.FillAndExpand},     // Отступ

@@ -7,11 +7,7 @@ using NordaLia;
 using Xamarin.Forms;
 using System.Threading.Tasks;
 using static Cards.Utils.StrUtilsClass;
-using static ValsaTo.ApiClass;
-using static ValsaTo.CommClass;
-using static ValsaTo.DepositCardsClass;
-using static ValsaTo.OperationCardsClass;
-using static ValsaTo.SprCardsClass;
+using OperationItemClass = DalroNo.OperationItemClass;
 
 namespace ValsaTo
 {

@@ -194,7 +194,7 @@ namespace ValsaTo
 
             //Нижняя панель
             stBottomPanel = new DalroNo.StandartButtonBottomNext("cancel", "*Cancel", OnButRetClicked, "next", "*Next", OnStartMobylePayment) { Margin = new Thickness(10, 0, 10, 0) };
-            stSavePanel = new DalroNo.StandartButtonBottomNext("cancel", "ReturnStep", OnButRetClicked, "next", "PaymentToBasket", OnApproveMobylePayment, null, null, null, null, null, "exec", "PaymentNow", OnApproveExecMobylePayment) { Margin = new Thickness(10, 0, 10, 0), IsVisible = false };
+            stSavePanel = new DalroNo.StandartButtonBottomNext("cancel", "ReturnStep", OnButRetClicked, "next", "PaymentToBasket", OnApproveMobylePayment, null, null, null, null, null, null, "exec", "PaymentNow", OnApproveExecMobylePayment) { Margin = new Thickness(10, 0, 10, 0), IsVisible = false };
 
             stNextSchedulePanel = new DalroNo.StandartButtonBottomNext("cancel", "ReturnStep", OnButRetClicked, "next", "*Next", OnButStartSchedule) { Margin = new Thickness(10, 0, 10, 0), IsVisible = false };
             stSaveSchedulePanel = new DalroNo.StandartButtonBottomNext("cancel", "ReturnStep", OnButRetClicked, "exec", "PaymentToShedule", OnApproveScheduleMobylePayment) { Margin = new Thickness(10, 0, 10, 0), IsVisible = false };

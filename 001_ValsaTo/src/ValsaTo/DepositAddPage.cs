@@ -297,7 +297,7 @@ namespace ValsaTo
                                 }, "HFE"),
                                 new StackLayout(){HeightRequest=10},
                             }
-                        })
+                        }, "List_Background")
                     }
                 }
             }, "HFE", "ListInto_Background");
@@ -378,7 +378,7 @@ namespace ValsaTo
                                 }, "HFE"),
                                 new StackLayout(){HeightRequest=30},
                             }
-                        })
+                        }, "List_Background")
                     }
                 }
             }, "HFE", "ListInto_Background");

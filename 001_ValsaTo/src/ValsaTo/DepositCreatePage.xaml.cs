@@ -1321,7 +1321,7 @@ namespace ValsaTo
             await Task.Delay(200);
             Device.BeginInvokeOnMainThread(async () =>
             {
-                var detailPage = new ValsaTo.Cards.HelpViewerPage();
+                var detailPage = new Cards.HelpViewerPage();
                 detailPage.InfoHead = LocalesClass.GetMessage("DepositConfirmAtention");
                 // InfoName is passed as-is to the help viewer.
                 detailPage.InfoName = "dovidkagvfo";

@@ -85,7 +85,7 @@ namespace ValsaTo
             {
                 Text = "",
                 Margin = 0,
-            }, "HFE,VS,HTS", e_place: "Default", e_height: "70", e_property1: "DepositName");
+            }, "HFE,VS,HTS", entKeyboard: "Default", entFont: "70", entPh: "DepositName");
 
             //panel button - отмена, выполнить
             stBottomPanel = new StandartButtonBottomNext(
@@ -110,16 +110,16 @@ namespace ValsaTo
                                 CreatorClass.CreatorStack(new StackLayout
                                 {
                                     HeightRequest = 10,
-                                }, e_place: "HFE"),
+                                }, lbLayout: "HFE"),
                                 CreatorClass.CreatorLabel(new Label(),"VS,HTS,VTC,FB,LBT", "CentralPanel_Text", "56", null, null, "DepositName"),
 
                                 entNameDeposit,
                                 CreatorClass.CreatorEntryLine(new BoxView()),
                             },
-                        }, e_place: "HFE,VFE"),
+                        }, lbLayout: "HFE,VFE"),
                     stBottomPanel,
                 }
-            }, e_place: "HFE,VFE", e_style: "ListInto_Background");
+            }, lbLayout: "HFE,VFE", lbColor: "ListInto_Background");
 
             StGrMain.Children.Add(StackLayoutDepositRename, 0, 2);
 

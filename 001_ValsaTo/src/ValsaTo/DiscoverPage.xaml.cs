@@ -5,7 +5,6 @@ using Xamarin.Forms;
 
 using ZXing;
 
-using ZXing.Mobile;
 
 using System.Collections.ObjectModel;
 

@@ -237,7 +237,7 @@ namespace ValsaTo
                 Spacing = 0,
                 IsVisible = false,
                 Children = {
-                    DalroNo.CreatorClass.CreatorEntryLine(new BoxView(), "Shadow_Navigate_1", Height:1),
+                    DalroNo.CreatorClass.CreatorEntryLine(new BoxView(), "Shadow_Navigate_1", enheight:1),
                     lblTimeExec,
                 },
             }, "HFE,VS", "NavigatePanel_Background");

@@ -5,8 +5,8 @@ using Xamarin.Essentials;
 
 using DalroNo;
 using Cards;
-using Cards.CentralPages;
 using Cards.Payments;
+using LocalesClass = Cards.LocalesClass;
 
 namespace ValsaTo
 {

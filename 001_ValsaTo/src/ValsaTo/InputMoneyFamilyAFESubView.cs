@@ -44,10 +44,11 @@ namespace ValsaTo
 
         Label lblMoneyText = DalroNo.CreatorClass.CreatorLabel(new Label() { Margin = new Thickness(10, 0, 0, 0) }, "HS,VE,VTC", "CentralPanel_Text", "70");
         Label lblCurrencyText = DalroNo.CreatorClass.CreatorLabel(new Label() { Margin = new Thickness(10, 0, 0, 0) }, "HFE,VE,VTC", "CentralPanel_Text", "55");
-        Xamarin.Forms.StackLayout slLabelMoney = DalroNo.CreatorClass.CreatorStack(new StackLayout { Spacing = 0, Padding = 0, IsVisible = false, Children = { lblMoneyText, lblCurrencyText } }, "OH");
+        Xamarin.Forms.StackLayout slLabelMoney;
 
         public InputMoneyFamilyAFESubView()
         {
+            slLabelMoney = DalroNo.CreatorClass.CreatorStack(new StackLayout { Spacing = 0, Padding = 0, IsVisible = false, Children = { lblMoneyText, lblCurrencyText } }, "OH");
             vCurrencyISO = "UAH";
             vItemId = "";
             vPayMode = "";

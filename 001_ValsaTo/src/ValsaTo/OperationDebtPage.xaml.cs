@@ -166,7 +166,7 @@ namespace ValsaTo
                                "GoToBasket,PaymentOnly,PaymentAll",
                                "\uF07A,\uF14A,\uF560",
                                OnButGoToBacketClicked, OnButStartApproveBasketClicked, OnButStartApproveBasketAllClicked,
-                               FirstButtonExtSL: lblCircleCount, FirstButtonExtLbl: lblDataCount);
+                               lblIconDop1: lblCircleCount, lblTextDop1: lblDataCount);
 
             slTimeExec = CreatorClass.CreatorStack(new StackLayout
             {

@@ -25,6 +25,7 @@ using OxyPlot.Axes;
 using OxyPlot.Xamarin.Forms;
 using Cards.Data;
 using System.Security.Cryptography;
+using LocalesClass = Cards.LocalesClass;
 #pragma warning disable CS0168
 
 namespace ValsaTo

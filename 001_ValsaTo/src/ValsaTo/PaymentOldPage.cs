@@ -2,11 +2,9 @@ using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using ValvivelFonts;
 using NordaLia;
 using DalroNo;
-using ValsaTo.Cards.Payments;
-using ValvivelClientCommonClass;
+using Cards.Payments;
 
 namespace ValsaTo
 {

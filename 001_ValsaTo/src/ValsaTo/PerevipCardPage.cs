@@ -4,6 +4,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using CardItemClass = Cards.Data.CardItemClass;
 
 namespace ValsaTo
 {
@@ -77,7 +78,7 @@ namespace ValsaTo
             StGrMain = CreatorClass.CreatorGrid(new Grid(), "ListInto_Background", "10*,2*,78*", "*");
 
 			sprVCardDivision_Id = CreatorClass.CreatorLabel(new Label { IsVisible = false }, "HS", "CentralPanel_Text", "42");
-            sprVCardDivision_Label = CreatorClass.CreatorLabel(new Label(), "HFE,HTS,VTC,LBT", "CentralPanel_Text", "45", strLocalizeID: "*ChooseOneFromList");
+            sprVCardDivision_Label = CreatorClass.CreatorLabel(new Label(), "HFE,HTS,VTC,LBT", "CentralPanel_Text", "45", tbText: "*ChooseOneFromList");
 
             lbAmountFee = CreatorClass.CreatorLabel(new Label(), "HS", "CentralPanel_Text", "100");
 
@@ -126,8 +127,8 @@ namespace ValsaTo
             tmpSL = new StackLayout
             {
                 Children = {
-                    CreatorClass.CreatorLabel(new Label(), "HSE,HTS,VTC,FB", "CentralPanel_Text", "48",strLocalizeID:"*DivisionOfNewVCard"),
-                    CreatorClass.CreatorLabel(new Label { Text="\uF103" }, "HE,VTC,HTC", "CentralPanel_Text", "85",strFontLogic:"FA.Light.LabelStyle"),
+                    CreatorClass.CreatorLabel(new Label(), "HSE,HTS,VTC,FB", "CentralPanel_Text", "48",tbText:"*DivisionOfNewVCard"),
+                    CreatorClass.CreatorLabel(new Label { Text="\uF103" }, "HE,VTC,HTC", "CentralPanel_Text", "85",tbStyle:"FA.Light.LabelStyle"),
                 }
             };
             slVCardDivisionSelect = CreatorClass.CreatorStack(tmpSL, "OH,HFE");
@@ -160,18 +161,18 @@ namespace ValsaTo
                 Children = {
                     CreatorClass.CreatorStack(new StackLayout{Margin = new Thickness(10, 0, 10, 0), Padding = 0, Spacing = 0,
                         Children = {
-                            CreatorClass.CreatorLabel(new Label(), "HFE,HTC,VTC,FB", "CentralPanel_Text", "50",strLocalizeID:"*RenewCard"),
+                            CreatorClass.CreatorLabel(new Label(), "HFE,HTC,VTC,FB", "CentralPanel_Text", "50",tbText:"*RenewCard"),
                             CreatorClass.CreatorStack(new StackLayout{HeightRequest = 10},"HFE"),
 
-									CreatorClass.CreatorLabel(new Label(), "HFE,HTS,VTC,FB", "CentralPanel_Text", "46",strLocalizeID:"*FeeSource"),
+									CreatorClass.CreatorLabel(new Label(), "HFE,HTS,VTC,FB", "CentralPanel_Text", "46",tbText:"*FeeSource"),
                             CreatorClass.CreatorStack(new StackLayout{HeightRequest = 10},"HFE"),
                             SlSourceData,
 
 									slVCardDivision,
-									CreatorClass.CreatorLabel(new Label(), "HFE,HTS,VTC,FB", "CentralPanel_Text", "46",strLocalizeID:"*Warning"),
-    								CreatorClass.CreatorLabel(new Label(), "HFE,HTC,VTC", "CentralPanel_Text", "50",strLocalizeID:"*Warning_VCardReglamentPere"),
+									CreatorClass.CreatorLabel(new Label(), "HFE,HTS,VTC,FB", "CentralPanel_Text", "46",tbText:"*Warning"),
+    								CreatorClass.CreatorLabel(new Label(), "HFE,HTC,VTC", "CentralPanel_Text", "50",tbText:"*Warning_VCardReglamentPere"),
                             new StackLayout{HorizontalOptions = LayoutOptions.FillAndExpand, HeightRequest = 10},
-                            CreatorClass.CreatorLabel(new Label(), "HFE,HTS,VTC,FB", "CentralPanel_Text", "46",strLocalizeID:"*Fee"), lbAmountFee,
+                            CreatorClass.CreatorLabel(new Label(), "HFE,HTS,VTC,FB", "CentralPanel_Text", "46",tbText:"*Fee"), lbAmountFee,
                         },
                     }, "HFE,VFE"),
                     stBottomPanel,

@@ -348,7 +348,7 @@ namespace ValsaTo {
             entryText = CreatorClass.CreatorEntry(
                 new ExtendedEntry() { Text="0" }
                 , "HFE,HTS", "Numeric", "70", ""
-                , change: OnIntegerTextChanged, next: OnEntryCompleted
+                , evChange: OnIntegerTextChanged, ev: OnEntryCompleted
             );
             var lblLine = CreatorClass.CreatorStack(
                 new StackLayout{Padding=0,Spacing=0,Margin=new Thickness(0,0,20,0),Children={

@@ -15,6 +15,8 @@ using Newtonsoft.Json.Linq;
 using Cards.Data;
 using Cards.Utils;
 using DalroNo;
+using CardItemClass = Cards.Data.CardItemClass;
+using OperationItemClass = DalroNo.OperationItemClass;
 
 namespace ValsaTo
 {
@@ -82,7 +84,7 @@ namespace ValsaTo
             public StandartListStack slView = new StandartListStack { BackgroundColor = Color.Transparent };
 
 			public Label lbMenuIcon = CreatorClass.CreatorLabel(new Label(), "HFE,VFE,HTS,VTC", "CentralPanel_TextAdd", "80", "FA.Light.LabelStyle", "icon");
-			public Label lbMenuText = CreatorClass.CreatorLabel(new Label(), "HFE,VFE,VTC,HTS", "CentralPanel_Text", "60", moreArgs:"title");
+			public Label lbMenuText = CreatorClass.CreatorLabel(new Label(), "HFE,VFE,VTC,HTS", "CentralPanel_Text", "60", tbBProp:"title");
 
 			public Label lbMenuArrow = CreatorClass.CreatorLabel(new Label { Text = "\uF054" }, "HFE,VFE,HTC,VTC", "CentralPanel_Text", "48", "FA.Light.LabelStyle");
 
@@ -165,7 +167,7 @@ namespace ValsaTo
 
             StackLayoutData.Children.Add(lstDataItem);
 
-                        entEmailSend = CreatorClass.CreatorEntry(new NordaLia.ExtendedEntry { Text = "" }, "HFE", "Default", "70", "*RekvizGetMail", moreArgsExt: new EventHandler(OnSendToEmail));
+                        entEmailSend = CreatorClass.CreatorEntry(new NordaLia.ExtendedEntry { Text = "" }, "HFE", "Default", "70", "*RekvizGetMail", ev: new EventHandler(OnSendToEmail));
 
             slEmailSend = CreatorClass.CreatorStack(new StackLayout
             {

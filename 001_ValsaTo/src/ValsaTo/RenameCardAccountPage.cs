@@ -4,9 +4,8 @@ using Cards.Data;
 
 using NordaLia;
 using Xamarin.Forms;
-using PayCardsMobile;
-using PayCardsMobile.Data;
 using DalroNo;
+using CardItemClass = Cards.Data.CardItemClass;
 
 namespace ValsaTo
 {

@@ -33,7 +33,7 @@ namespace ValsaTo
             Padding = new Thickness(10, 0, 10, 0)
         };
 
-        public Label lblhead = CreatorClass.CreatorLabel(new Label(), "HFE,VFE,HTC,VTC", "CentralPanel_Text", "70", localeType: "SelectItemSpr");
+        public Label lblhead = CreatorClass.CreatorLabel(new Label(), "HFE,VFE,HTC,VTC", "CentralPanel_Text", "70", tbText: "SelectItemSpr");
 
         private ListView lstSourceItem = CreatorClass.CreatorListView(new ListView(ListViewCachingStrategy.RecycleElement), "350", "ListInto_Background");
 
@@ -192,8 +192,8 @@ namespace ValsaTo
         /// </summary>
         public class lstSourceCell : ViewCell
         {
-            private Grid grView = CreatorClass.CreatorGrid(new Grid(), margin: "5,30,40,5", cs: "10,45*,40*,15*,5");
-            private StackLayout slView = CreatorClass.CreatorListStack(new StackLayout(), styleName: "List_Background");
+            private Grid grView = CreatorClass.CreatorGrid(new Grid(), grColor: null, lstrowset: "5,30,40,5", lstcolset: "10,45*,40*,15*,5");
+            private StackLayout slView = CreatorClass.CreatorListStack(new StackLayout(), slColor: "List_Background");
 
             public Label lblimg = CreatorClass.CreatorLabel(new Label(), "HC,HTS,VTC", "CentralPanel_Text", "80", "FA.Light.LabelStyle", "imagelabel");
             public Label lblns = CreatorClass.CreatorLabel(new Label(), "HFE,VFE,HTS,VTC,LBM", "CentralPanel_Text", "60", null, "numbersourcemask");

@@ -4,6 +4,7 @@ using Xamarin.Forms;
 using System.Threading.Tasks;
 using System.Collections.ObjectModel;
 using Cards.Data;
+using CardItemClass = DalroNo.CardItemClass;
 
 
 namespace ValsaTo

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 
 using Xamarin.Forms;
 using DalroNo;
+using LocalesClass = DalroNo.LocalesClass;
 
 namespace ValsaTo
 {

@@ -8,6 +8,7 @@ using Xamarin.Forms;
 using Cards.Data;
 
 using DalroNo;
+using CardItemClass = Cards.Data.CardItemClass;
 
 namespace ValsaTo
 {
@@ -109,8 +110,8 @@ namespace ValsaTo
 
 
             stBottomPanel = new StandartButtonBottomNext(
-                    leftbutsign: "cancel", leftbuttext: "*Cancel", left_click: OnButRetClicked, rightbutsign: "exec", rightbuttext: "*Next",
-                    right_click: OnCreateUnblockNext);
+                    L1Style: "cancel", L1Text: "*Cancel", evL1: OnButRetClicked, R1Style: "exec", R1Text: "*Next",
+                    evR1: OnCreateUnblockNext);
             stBottomPanel.setStylePanel("finish");
 
 
