@@ -108,10 +108,10 @@ namespace BankServer
                 string path = Uri.UnescapeDataString(ctx.Request.Url.AbsolutePath);
                 if (ctx.Request.HttpMethod == "GET" && path.StartsWith("/currency/"))
                     ServeFile(ctx, path.Substring("/currency/".Length));
-                else if (ctx.Request.HttpMethod == "POST" && path.StartsWith("/ib2/") && (path == "/ib2/" || path.StartsWith("/ib2/id=")))
+                else if ((ctx.Request.HttpMethod == "POST" || ctx.Request.HttpMethod == "GET" && path == "/ib2/") && path.StartsWith("/ib2/") && (path == "/ib2/" || path.StartsWith("/ib2/id=")))
                 {
                     string body;
-                    using (var rd = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) body = rd.ReadToEnd();
+                    using (var rd = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) body = ctx.Request.HttpMethod == "GET" ? ctx.Request.Url.Query.TrimStart('?') : rd.ReadToEnd();
                     var r = new Request(this, ParseForm(body), path == "/ib2/" ? null : path.Substring("/ib2/id=".Length));
                     string json;
                     lock (State)
@@ -126,6 +126,8 @@ namespace BankServer
                     else
                         Write(ctx, 200, "application/json; charset=utf-8", Utf8.GetBytes(json));
                 }
+                else if (ctx.Request.HttpMethod == "GET" && (path.StartsWith("/ib2/printjpg/") || path.StartsWith("/ib2/print/")))
+                    Printing.Serve(State, ctx, path);
                 else
                     Write(ctx, 404, "text/plain", Utf8.GetBytes("not found"));
             }
@@ -163,12 +165,12 @@ namespace BankServer
         void ServeFile(HttpListenerContext ctx, string name)
         {
             string file = Path.Combine(wwwDir, name);
-            if (name.Contains("..") || name.Contains('/') || !File.Exists(file))
+            if (name.Contains("..") || !File.Exists(file))
             {
                 Write(ctx, 404, "text/plain", Utf8.GetBytes("not found"));
                 return;
             }
-            string type = name.EndsWith(".json") ? "application/json; charset=utf-8" : name.EndsWith(".html") ? "text/html; charset=utf-8" : "application/octet-stream";
+            string type = name.EndsWith(".json") ? "application/json; charset=utf-8" : name.EndsWith(".html") ? "text/html; charset=utf-8" : name.EndsWith(".txt") ? "text/plain; charset=utf-8" : "application/octet-stream";
             Write(ctx, 200, type, File.ReadAllBytes(file));
         }
 

@@ -30,7 +30,7 @@ namespace ValsaTo
         /// </summary>
         public WaitPageView()
         {
-            sl = CreatorStack(
+            sl = DalroNo.CreatorClass.CreatorStack(
                 new StackLayout
                 {
                     BackgroundColor = _defaultStartColor,
