@@ -141,7 +141,19 @@ namespace DalroNo
   }
   public class StandartActiveButton : Frame
   {
+    // XAML creates the button empty; setStandartActiveButton fills it later.
+    public StandartActiveButton()
+    {
+    }
     public StandartActiveButton(String btText, String btFontText, EventHandler ev = null, String btHeight = null, String btWidth = null, String btContext = null, String btcommandParam = null, String outMenu = null)
+    {
+      Init(btText, btFontText, ev, btHeight, btWidth, btContext, btcommandParam, outMenu);
+    }
+    public void setStandartActiveButton(EventHandler ev, String btText)
+    {
+      Init(btText, "60", ev);
+    }
+    private void Init(String btText, String btFontText, EventHandler ev = null, String btHeight = null, String btWidth = null, String btContext = null, String btcommandParam = null, String outMenu = null)
     {
       BackgroundColor = Color.Transparent;
       // These are theme keys, not colours; they are resolved later through the shared theme when

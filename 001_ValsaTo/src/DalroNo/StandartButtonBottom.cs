@@ -9,7 +9,48 @@ namespace DalroNo
         Grid StGrButPanel;
         Label LbIcon1, LbText1, LbIcon2, LbText2, LbIcon3, LbText3, LbIcon4, LbText4, LbIcon5, LbText5;
 
-        public StandartButtonBottom(string hReq, int countButton, string lstLabelText, string lstLabelIcon, 
+        // XAML creates the bar empty; setStandartButtonBottom lays it out later.
+        public StandartButtonBottom()
+        {
+        }
+
+        public StandartButtonBottom(string hReq, int countButton, string lstLabelText, string lstLabelIcon,
+            EventHandler tappedButton1 = null, EventHandler tappedButton2 = null, EventHandler tappedButton3 = null, EventHandler tappedButton4 = null, EventHandler tappedButton5 = null,
+            Label lblIconDop1 = null, Label lblTextDop1 = null, Label lblIconDop2 = null, Label lblTextDop2 = null, Label lblIconDop3 = null, Label lblTextDop3 = null,
+            Label lblIconDop4 = null, Label lblTextDop4 = null, Label lblIconDop5 = null, Label lblTextDop5 = null,
+            string commonParam1 = null, string commonParam2 = null, string commonParam3 = null, string commonParam4 = null, string commonParam5 = null,
+            EventHandler tappedCommon1 = null, EventHandler tappedCommon2 = null, EventHandler tappedCommon3 = null, EventHandler tappedCommon4 = null, EventHandler tappedCommon5 = null)
+        {
+            Init(hReq, countButton, lstLabelText, lstLabelIcon, tappedButton1, tappedButton2, tappedButton3, tappedButton4, tappedButton5,
+                lblIconDop1, lblTextDop1, lblIconDop2, lblTextDop2, lblIconDop3, lblTextDop3, lblIconDop4, lblTextDop4, lblIconDop5, lblTextDop5,
+                commonParam1, commonParam2, commonParam3, commonParam4, commonParam5, tappedCommon1, tappedCommon2, tappedCommon3, tappedCommon4, tappedCommon5);
+        }
+
+        /// <summary>
+        /// Lays out a bar made by the parameterless constructor (XAML) with the constructor's body, as
+        /// three "MyMobilePayment" columns: each (tappedCommon, tappedButton, commonParam) triple is
+        /// one of buttons 1 and 2, commonParam taken literally; button 3 stays empty. countButton 0
+        /// means 3; hReq is the constructor's height key.
+        /// </summary>
+        public void setStandartButtonBottom(EventHandler tappedCommon1, EventHandler tappedButton1, string commonParam1,
+            EventHandler tappedCommon2, EventHandler tappedButton2, string commonParam2, string lstLabelIcon, int countButton, string hReq)
+        {
+            Init(hReq, countButton == 0 ? 3 : countButton, "MyMobilePayment,MyMobilePayment,", lstLabelIcon + "," + lstLabelIcon + ",",
+                tappedButton1, tappedButton2, null, null, null, null, null, null, null, null, null, null, null, null, null,
+                "*" + commonParam1, "*" + commonParam2, null, null, null, tappedCommon1, tappedCommon2);
+        }
+
+        /// <summary>
+        /// Colours the background of button numButton (1-5) with a theme key; a name that is not a
+        /// key, such as "ThisBackActive", leaves Color.Default.
+        /// </summary>
+        public void setChangeButton(int numButton, string style)
+        {
+            Label[] icons = { LbIcon1, LbIcon2, LbIcon3, LbIcon4, LbIcon5 }, texts = { LbText1, LbText2, LbText3, LbText4, LbText5 };
+            icons[numButton - 1].BackgroundColor = texts[numButton - 1].BackgroundColor = Color.FromHex(PrgConstants.GetMessageSelect(style));
+        }
+
+        private void Init(string hReq, int countButton, string lstLabelText, string lstLabelIcon, 
             EventHandler tappedButton1 = null, EventHandler tappedButton2 = null, EventHandler tappedButton3 = null, EventHandler tappedButton4 = null, EventHandler tappedButton5 = null,
             Label lblIconDop1 = null, Label lblTextDop1 = null, Label lblIconDop2 = null, Label lblTextDop2 = null, Label lblIconDop3 = null, Label lblTextDop3 = null, 
             Label lblIconDop4 = null, Label lblTextDop4 = null, Label lblIconDop5 = null, Label lblTextDop5 = null,

@@ -792,6 +792,15 @@ namespace ValsaTo
         }
 
         /// <summary>
+        /// Runs a return code that another page sends to StartPage ("FromOtherPage") as the menu
+        /// item of that name, the way StartPage's own menu buttons do.
+        /// </summary>
+        public void processReturnCode(string returnCode)
+        {
+            SetMenuActionItem(returnCode, true, true, null, null);
+        }
+
+        /// <summary>
         /// Routes a menu item name to its page. Each page is built behind a wait overlay, its
         /// loader runs on a background thread through showWaitAsync2, and the page is pushed only
         /// if App.errortext stays empty. Otherwise the error dialog is shown and ReturnToLoginPage

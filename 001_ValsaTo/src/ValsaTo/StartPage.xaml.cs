@@ -12,6 +12,7 @@ using NordaLia;
 
 namespace ValsaTo
 {
+	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class StartPage : ContentPage
 	{
 		private bool isActive = false;
@@ -862,6 +863,26 @@ namespace ValsaTo
         }
 
         /// <summary>
+        /// Starts what the page has and nothing else starts: the popup views (SlPopExt/SlShadExt),
+        /// the card carousel with its template, the row templates of the currency and tools lists
+        /// (nested cells, which XAML cannot name; the tools rows get their taps from
+        /// CreateMenuCell), and the message timer. Then it releases the guard that the constructor
+        /// set. Runs on the thread pool (constructor), so the views are built on the main thread.
+        /// </summary>
+        public void Initialization()
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                SetPopupData();
+                CreateCarouselView();
+                lstCurrency.ItemTemplate = new DataTemplate(typeof(lstCurrencyCell));
+                lstMenuToolsItems.ItemTemplate = new DataTemplate(CreateMenuCell);
+                isActive = false;
+            });
+            StartTimerRequest();
+        }
+
+        /// <summary>
         /// Payment sources are loaded before the cards, and only for open cards.
         /// FillCurrentCardData reads them through GetDebSource when it copies each card.
         /// </summary>
@@ -1311,6 +1332,22 @@ namespace ValsaTo
             }
             SlPopupWaitPage.IsVisible = false;
             await Task.Delay(100);           
+            isActive = false;
+        }
+
+        /// <summary>
+        /// The "go to accounts" button shown when there are no cards: opens the accounts section
+        /// as the menu item "accounts" does.
+        /// </summary>
+        public async void OnAccountMobileItemClick(object sender, EventArgs e)
+        {
+            if (isActive) { return; }
+            isActive = true;
+            App.RootPg.SetMenuActionItem("accounts", true, true, null, null);
+            if (App.RootPg.IsWaitAfterPush)
+            {
+                await Task.Delay(ConfigClass.waitAfterPush);
+            }
             isActive = false;
         }
 
