@@ -192,7 +192,10 @@ namespace BankServer
                 int eq = pair.IndexOf('=');
                 string k = eq < 0 ? pair : pair.Substring(0, eq);
                 string v = eq < 0 ? "" : pair.Substring(eq + 1);
-                form[Uri.UnescapeDataString(k.Replace('+', ' '))] = Uri.UnescapeDataString(v.Replace('+', ' '));
+                string key = Uri.UnescapeDataString(k.Replace('+', ' ')), val = Uri.UnescapeDataString(v.Replace('+', ' '));
+                form[key] = val;
+                // a repeated "name[]" (templateContent[]) is also numbered name[0], name[1]... for List("name")
+                if (key.EndsWith("[]")) { int n = 0; while (form.ContainsKey(key.Substring(0, key.Length - 1) + n + "]")) n++; form[key.Substring(0, key.Length - 1) + n + "]"] = val; }
             }
             return form;
         }

@@ -118,8 +118,7 @@ namespace DalroNo
             else
                 this.VerticalOptions = LayoutOptions.FillAndExpand;
             // Both lists are comma-separated and paired by position. The loop runs over
-            // textLabels, so iconLabels needs at least as many entries or iconLabels[i] throws. A
-            // null string throws here too.
+            // textLabels; a missing icon entry gives an empty icon. A null string throws here.
             string[] textLabels = lstLabelText.Split(',');
             string[] iconLabels = lstLabelIcon.Split(',');
             // The shadow strip goes in first so it is drawn above the button grid in this vertical
@@ -177,7 +176,7 @@ namespace DalroNo
             //добавляем кнопки
             for (int i = 0; i < textLabels.Length; i++)
             {
-                var lblIcon = CreatorClass.CreatorLabel(new Label(), "HFE,VC,HTC,VTS", "NavigatePanel_Text", "80", "FA.Light.LabelStyle", null, iconLabels[i], null);
+                var lblIcon = CreatorClass.CreatorLabel(new Label(), "HFE,VC,HTC,VTS", "NavigatePanel_Text", "80", "FA.Light.LabelStyle", null, i < iconLabels.Length ? iconLabels[i] : "", null);
                 var lblText = CreatorClass.CreatorLabel(new Label(), "HFE,VFE,HTC,VTS", "NavigatePanel_Text", "46", null, null, textLabels[i], null);
 
                 switch (i)
