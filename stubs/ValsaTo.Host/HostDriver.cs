@@ -115,6 +115,8 @@ namespace ValsaTo.Host
         void BootOnUi()
         {
             Loop.Error += OnError;
+            // A phone's runtime has the Windows code pages (the app decodes windows-1251 forms).
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
             Device.PlatformServices = new HostPlatformServices(Loop, DataDir) { OpenUri = u => Notice("open " + u), Quit = () => Exit("Application.Quit") };
             Device.Info = new HostDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
@@ -170,6 +172,9 @@ namespace ValsaTo.Host
             HookAll(app);
 
             app.SendStart();
+            // The Android head's launcher activity: its main looper runs on this thread.
+            Android.OS.Looper.PrepareMainLooper();
+            Android.App.Application.Context.StartActivity(new Android.Content.Intent(Android.App.Application.Context, typeof(ValsaTo.Droid.MainActivity)));
             SyncPages();
         }
 
@@ -277,6 +282,20 @@ namespace ValsaTo.Host
         /// <summary>A QR code with this text shown to the open QR scanner.</summary>
         public string Scan(string text) => Command(() => DoScan(text));
 
+        /// <summary>A push message from the bank, handed to the Android head's messaging service as Firebase does (off the UI thread).</summary>
+        public string Push(string title, string body) => Command(() =>
+        {
+            var data = new Dictionary<string, string> { { "title", title }, { "body", body } };
+            Task.Run(() => new ValsaTo.Droid.MyFirebaseMessagingService().OnMessageReceived(new Firebase.Messaging.RemoteMessage("bank", data))).Wait();
+            foreach (var n in Notifications.Posted) Notice("notification: " + n.ContentTitle + ": " + n.ContentText);
+        });
+
+        /// <summary>The user taps the newest notification in the shade.</summary>
+        public string OpenNotification() => Command(() => Notifications.Open(Notifications.Posted.Count - 1));
+
+        static Android.App.NotificationManager Notifications =>
+            (Android.App.NotificationManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.NotificationService);
+
         /// <summary>Runs one text command line (see Help); returns the screen.</summary>
         public string Run(string line)
         {
@@ -295,6 +314,8 @@ namespace ValsaTo.Host
                 case "wait": return Wait(args.Count > 1 ? int.Parse(args[1]) : 1000);
                 case "card": return Card(Arg(1));
                 case "scan": return Scan(string.Join(" ", args.Skip(1)));
+                case "push": var parts = string.Join(" ", args.Skip(1)).Split('|'); return Push(parts[0].Trim(), parts.Length > 1 ? parts[1].Trim() : "");
+                case "open": return OpenNotification();
                 case "help": return Help;
                 default: return "unknown command: " + args[0] + "\n" + Help;
             }
@@ -302,7 +323,8 @@ namespace ValsaTo.Host
 
         public const string Help =
             "commands: show | tap N|\"text\" | type N|\"text\" value | submit N (Enter) | pick N index | swipe N left|right\n" +
-            "          back | wait ms | card <number> (NFC / card scanner) | scan <text> (QR scanner) | quit";
+            "          back | wait ms | card <number> (NFC / card scanner) | scan <text> (QR scanner)\n" +
+            "          push title | body (a push message) | open (tap the notification) | quit";
 
         string Command(Action action)
         {
