@@ -164,7 +164,7 @@ namespace ValsaTo.Host
             ConfigClass.PublicPageAddress = ServerBase + "/currency/public.html";
 
             app = new App();
-            app.DescendantAdded += (s, e) => { Hook(e.Element); QueueSync(); };
+            app.DescendantAdded += (s, e) => { Hook(e.Element); HookWeb(e.Element); QueueSync(); };
             app.DescendantRemoved += (s, e) => QueueSync();
             app.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) QueueSync(); };
             app.ModalPushed += (s, e) => QueueSync();
@@ -227,6 +227,45 @@ namespace ValsaTo.Host
                 sv.SetScrolledPosition(e.Mode == ScrollToMode.Position ? e.ScrollX : 0, e.Mode == ScrollToMode.Position ? e.ScrollY : 0);
                 sv.SendScrollFinished();
             });
+        }
+
+        // ---- web views ----------------------------------------------------------------------
+
+        static readonly System.Net.Http.HttpClient web = new System.Net.Http.HttpClient { Timeout = TimeSpan.FromSeconds(10) };
+        bool webLoading;
+
+        /// <summary>The web view's renderer: a page the app sets by address is loaded.</summary>
+        void HookWeb(Element e)
+        {
+            if (!(e is WebView wv) || screen.WebPages.ContainsKey(wv)) return;
+            screen.WebPages[wv] = null;
+            wv.PropertyChanged += (s, a) =>
+            {
+                if (a.PropertyName == WebView.SourceProperty.PropertyName && !webLoading && wv.Source is UrlWebViewSource u) Loop.Post(() => Guard(() => Navigate(wv, u.Url)));
+            };
+            if (wv.Source is UrlWebViewSource src) Loop.Post(() => Guard(() => Navigate(wv, src.Url)));
+        }
+
+        /// <summary>
+        /// Opens url in the web view as Android's does: Navigating (the app may cancel it), the page
+        /// (loopback addresses only; no other host can be reached here), the new Source, Navigated.
+        /// </summary>
+        void Navigate(WebView wv, string url)
+        {
+            var nav = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, wv.Source, url);
+            wv.SendNavigating(nav);
+            if (nav.Cancel) return;
+            string html = null;
+            bool loaded = true;
+            if (Uri.TryCreate(url, UriKind.Absolute, out var uri) && uri.IsLoopback)
+                try { html = web.GetStringAsync(uri).Result; }
+                catch (Exception e) { loaded = false; Notice("web: " + url + ": " + e.GetBaseException().Message); }
+            else Notice("web: opened " + url);
+            screen.WebPages[wv] = new WebPage { Url = url, Html = html };
+            webLoading = true;
+            wv.SetValueFromRenderer(WebView.SourceProperty, new UrlWebViewSource { Url = url });
+            webLoading = false;
+            wv.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, wv.Source, url, loaded ? WebNavigationResult.Success : WebNavigationResult.Failure));
         }
 
         // ---- device events -----------------------------------------------------------------
@@ -313,7 +352,7 @@ namespace ValsaTo.Host
                 case "back": return Back();
                 case "wait": return Wait(args.Count > 1 ? int.Parse(args[1]) : 1000);
                 case "card": return Card(Arg(1));
-                case "scan": return Scan(string.Join(" ", args.Skip(1)));
+                case "scan": return Scan(string.Join(" ", args.Skip(1)).Replace("\\n", "\n"));   // \n: a line break in the code's text
                 case "push": var parts = string.Join(" ", args.Skip(1)).Split('|'); return Push(parts[0].Trim(), parts.Length > 1 ? parts[1].Trim() : "");
                 case "open": return OpenNotification();
                 case "help": return Help;
@@ -322,8 +361,8 @@ namespace ValsaTo.Host
         }
 
         public const string Help =
-            "commands: show | tap N|\"text\" | type N|\"text\" value | submit N (Enter) | pick N index | swipe N left|right\n" +
-            "          back | wait ms | card <number> (NFC / card scanner) | scan <text> (QR scanner)\n" +
+            "commands: show | tap N|\"text\" | type N|\"text\" value | submit N (Enter) | pick N index | swipe N left|right|down (pull to refresh)\n" +
+            "          back | wait ms | card <number> (NFC / card scanner) | scan <text> (QR scanner; \\n = line break)\n" +
             "          push title | body (a push message) | open (tap the notification) | quit";
 
         string Command(Action action)
@@ -461,6 +500,11 @@ namespace ValsaTo.Host
                     foreach (var t in taps.Where(t => t.NumberOfTapsRequired <= 1).DefaultIfEmpty(taps[0]).ToList()) t.SendTapped(view);
                     break;
                 case "span": ((TapGestureRecognizer)it.Target).SendTapped((View)it.Element); break;
+                case "button" when it.Target is WebForm form:
+                    // The form is sent as GET, its fields (hidden ones included) as the query.
+                    var query = string.Join("&", form.Fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(form.Page.Typed.TryGetValue(f.Key, out var v) ? v : f.Value)));
+                    Navigate((WebView)it.Element, new UriBuilder(form.Action) { Query = query }.Uri.AbsoluteUri);
+                    break;
                 case "button":
                     var b = (Button)it.Element;
                     ((IButtonController)b).SendPressed();
@@ -492,6 +536,7 @@ namespace ValsaTo.Host
                 case "link":
                     var wv = (WebView)it.Element;
                     var url = (string)it.Target;
+                    if (wv.Source is UrlWebViewSource) { Navigate(wv, url); break; }
                     var nav = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, wv.Source, url);
                     wv.SendNavigating(nav);
                     if (!nav.Cancel)
@@ -509,6 +554,7 @@ namespace ValsaTo.Host
             if (Gone(it)) return;
             if (!it.Enabled) { Notice($"{it.Number} is disabled"); return; }
             if (it.Target is PromptArguments p) { promptValues[p] = value; return; }
+            if (it.Target is WebInput wi) { wi.Page.Typed[wi.Name] = value; return; }
             switch (it.Element)
             {
                 case InputView iv:
@@ -545,6 +591,13 @@ namespace ValsaTo.Host
         void DoSwipe(ScreenItem it, string direction)
         {
             var dir = (SwipeDirection)Enum.Parse(typeof(SwipeDirection), direction, true);
+            // Down: pull to refresh, on the refresh view or list that holds the item.
+            if (dir == SwipeDirection.Down)
+                for (Element e = it.Element; e != null; e = e.Parent)
+                {
+                    if (e is RefreshView rv) { rv.SetValueFromRenderer(RefreshView.IsRefreshingProperty, true); return; }
+                    if (e is ListView lv && lv.IsPullToRefreshEnabled) { lv.BeginRefresh(); return; }
+                }
             if (it.Element is NordaLia.GestureScrollView gs)
             {
                 if (dir == SwipeDirection.Left) gs.OnSwipeLeft(); else if (dir == SwipeDirection.Right) gs.OnSwipeRight();

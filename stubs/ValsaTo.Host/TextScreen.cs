@@ -16,7 +16,7 @@ namespace ValsaTo.Host
     public sealed class ScreenItem
     {
         public int Number { get; internal set; }
-        /// <summary>label, tap, button, span, entry, editor, switch, radio, picker, date, slider, row, item, carousel, web, link, swipe, answer.</summary>
+        /// <summary>label, tap, button, span, entry, editor, switch, radio, picker, date, slider, plot, row, item, carousel, web, link, swipe, answer.</summary>
         public string Kind { get; internal set; }
         public string Text { get; internal set; }
         public bool Enabled { get; internal set; } = true;
@@ -46,6 +46,28 @@ namespace ValsaTo.Host
         }
     }
 
+    /// <summary>A page a web view loaded by address, and what the user typed into its form fields (by name).</summary>
+    sealed class WebPage
+    {
+        public string Url, Html;
+        public readonly Dictionary<string, string> Typed = new Dictionary<string, string>();
+    }
+
+    /// <summary>A form of a loaded page: its address and its fields (name, value in the html) in order.</summary>
+    sealed class WebForm
+    {
+        public WebPage Page;
+        public string Action;
+        public readonly List<KeyValuePair<string, string>> Fields = new List<KeyValuePair<string, string>>();
+    }
+
+    /// <summary>A text field of a loaded page's form.</summary>
+    sealed class WebInput
+    {
+        public WebPage Page;
+        public string Name;
+    }
+
     /// <summary>Walks the visible tree of a page into numbered items.</summary>
     sealed class TextScreen
     {
@@ -55,6 +77,8 @@ namespace ValsaTo.Host
         readonly List<string> lines = new List<string>();
 
         public List<ScreenItem> Items => items;
+        /// <summary>The page each web view shows when it was set by address (HostDriver loads it).</summary>
+        public readonly Dictionary<WebView, WebPage> WebPages = new Dictionary<WebView, WebPage>();
 
         public string Render(Page page, out List<ScreenItem> result)
         {
@@ -157,6 +181,11 @@ namespace ValsaTo.Host
                 case ZXing.Net.Mobile.Forms.ZXingScannerView qr:
                     Add(new ScreenItem { Kind = "qr-scanner", Text = qr.IsScanning ? "scanning: scan <text>" : "off", Element = qr, Depth = depth, Enabled = enabled });
                     return;
+                case OxyPlot.Xamarin.Forms.PlotView pv:
+                    // The pie chart's slices: label and value each.
+                    var slices = pv.Model?.Series.OfType<OxyPlot.Series.PieSeries>().SelectMany(s => s.Slices).ToList() ?? new List<OxyPlot.Series.PieSlice>();
+                    Add(new ScreenItem { Kind = "plot", Text = "pie: " + string.Join(" | ", slices.Select(s => (Clean(s.Label) + " " + s.Value.ToString(System.Globalization.CultureInfo.InvariantCulture)).Trim())), Element = pv, Depth = depth, Enabled = enabled });
+                    return;
                 case WebView wv:
                     WalkWeb(wv, depth, enabled);
                     return;
@@ -196,19 +225,52 @@ namespace ValsaTo.Host
         void WalkWeb(WebView wv, int depth, bool enabled)
         {
             string html = null;
-            if (wv.Source is UrlWebViewSource u) Add(new ScreenItem { Kind = "web", Text = u.Url, Element = wv, Depth = depth, Enabled = enabled });
+            WebPage page = null;
+            if (wv.Source is UrlWebViewSource u)
+            {
+                Add(new ScreenItem { Kind = "web", Text = u.Url, Element = wv, Depth = depth, Enabled = enabled });
+                if (WebPages.TryGetValue(wv, out page) && page != null && page.Url == u.Url) html = page.Html;
+            }
             else if (wv.Source is HtmlWebViewSource h) { html = h.Html ?? ""; Add(new ScreenItem { Kind = "web", Text = "html", Element = wv, Depth = depth, Enabled = enabled }); }
             if (html == null) return;
-            // Links become items; the rest is the text with tags stripped.
-            html = Regex.Replace(html, @"<(script|style)[\s\S]*?</\1>", "", RegexOptions.IgnoreCase);
+            // Links become items, and so do a loaded page's form fields and buttons; the rest is
+            // the text with tags stripped.
+            html = Regex.Replace(html, @"<(script|style|head)[\s\S]*?</\1>", "", RegexOptions.IgnoreCase);
             int pos = 0;
-            foreach (Match m in Regex.Matches(html, @"<a\s[^>]*href\s*=\s*[""']([^""']*)[""'][^>]*>([\s\S]*?)</a>", RegexOptions.IgnoreCase))
+            WebForm form = null;
+            foreach (Match m in Regex.Matches(html, @"<a\s[^>]*href\s*=\s*[""']([^""']*)[""'][^>]*>([\s\S]*?)</a>|<form\b[^>]*>|<input\b[^>]*>|<button\b[^>]*>([\s\S]*?)</button>", RegexOptions.IgnoreCase))
             {
                 WebText(html.Substring(pos, m.Index - pos), depth + 1, enabled);
-                Add(new ScreenItem { Kind = "link", Text = Strip(m.Groups[2].Value) + " -> " + m.Groups[1].Value, Element = wv, Target = System.Net.WebUtility.HtmlDecode(m.Groups[1].Value), Depth = depth + 1, Enabled = enabled });
                 pos = m.Index + m.Length;
+                string tag = m.Value.ToLowerInvariant();
+                if (m.Groups[1].Success)
+                {
+                    string href = System.Net.WebUtility.HtmlDecode(m.Groups[1].Value);
+                    Add(new ScreenItem { Kind = "link", Text = Strip(m.Groups[2].Value) + " -> " + m.Groups[1].Value, Element = wv, Target = page != null ? Resolve(page, href) : href, Depth = depth + 1, Enabled = enabled });
+                }
+                else if (page == null) continue;
+                else if (tag.StartsWith("<form")) form = new WebForm { Page = page, Action = Resolve(page, Attr(m.Value, "action")) };
+                else if (form == null) continue;
+                else if (tag.StartsWith("<input"))
+                {
+                    string name = Attr(m.Value, "name"), type = Attr(m.Value, "type").ToLowerInvariant();
+                    if (name == "") continue;
+                    form.Fields.Add(new KeyValuePair<string, string>(name, Attr(m.Value, "value")));
+                    if (type == "hidden") continue;
+                    page.Typed.TryGetValue(name, out var typed);
+                    Add(new ScreenItem { Kind = "entry", Text = InputText(typed, Attr(m.Value, "placeholder"), type == "password"), Element = wv, Target = new WebInput { Page = page, Name = name }, Depth = depth + 1, Enabled = enabled });
+                }
+                else Add(new ScreenItem { Kind = "button", Text = Strip(m.Groups[3].Value), Element = wv, Target = form, Depth = depth + 1, Enabled = enabled });
             }
             WebText(html.Substring(pos), depth + 1, enabled);
+        }
+
+        static string Resolve(WebPage page, string href) => Uri.TryCreate(page.Url, UriKind.Absolute, out var b) && Uri.TryCreate(b, href.Trim(), out var a) ? a.AbsoluteUri : href;
+
+        static string Attr(string tag, string name)
+        {
+            var m = Regex.Match(tag, @"\s" + name + @"\s*=\s*(""([^""]*)""|'([^']*)')", RegexOptions.IgnoreCase);
+            return m.Success ? System.Net.WebUtility.HtmlDecode(m.Groups[2].Success ? m.Groups[2].Value : m.Groups[3].Value) : "";
         }
 
         void WebText(string html, int depth, bool enabled)

@@ -567,7 +567,7 @@ namespace Cards
 
             if(HeaderClick == 1)
             {
-                InfoHead = LocalesClass.GetMessage("ToBankDepartmentSmall");
+                InfoHead = DalroNo.LocalesClass.GetMessage("ToBankDepartmentSmall");
                 // The current time to the second is appended as a query string so each request has
                 // a new URL and no cached page is reused. The string converts to a URL web view
                 // source.
@@ -576,7 +576,7 @@ namespace Cards
             }
             else
             {
-                InfoHead = LocalesClass.GetMessage("ToBankCashBoxSmall");
+                InfoHead = DalroNo.LocalesClass.GetMessage("ToBankCashBoxSmall");
                 InfoWebUrl = ConfigClass.DivisionPageAddress + "?" + DateTime.Now.ToString("yyyyMMddHHmmss");
                 HeaderClick = 1;
             }

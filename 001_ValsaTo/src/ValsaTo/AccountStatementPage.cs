@@ -570,10 +570,10 @@ namespace ValsaTo
                 statementItemSelected = null;
 
                 HelpViewerPage help_page = new HelpViewerPage();                              
-                help_page.InfoHead = Cards.LocalesClass.GetMessage("*StatementDetails");
+                help_page.InfoHead = Cards.LocalesClass.GetMessage("StatementDetails");
                 // The details page opens with a loading message and gets the formatted operation
                 // text only after PushAsync has finished.
-                help_page.InfoText = Cards.LocalesClass.GetMessage("*LoadingInProgress");
+                help_page.InfoText = Cards.LocalesClass.GetMessage("LoadingInProgress");
                 await Navigation.PushAsync(help_page);                              
                 help_page.InfoText = tmpStatementItem.payinfo_formattedstr;
             }                     

@@ -781,7 +781,7 @@ namespace ValsaTo
       // Only exactly 16 digits are accepted, so 15- or 19-digit numbers are rejected here.
       if (string.IsNullOrEmpty(vCard) || vCard.Length != 16)
       {
-        App.RootPg.showAppMessage2(1, Cards.LocalesClass.GetMessage("TransferRecCardBad"), "",
+        App.RootPg.showAppMessage2(1, DalroNo.LocalesClass.GetMessage("TransferRecCardBad"), "",
                           DalroNo.LocalesClass.GetMessage("OK"), "", 
                           null, SlPopupPage, SlPopupShadowPage);                
 

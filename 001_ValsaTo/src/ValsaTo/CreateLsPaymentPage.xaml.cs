@@ -704,7 +704,7 @@ namespace ValsaTo
             }
             if (string.IsNullOrEmpty(vLs))
             {
-                App.RootPg.showAppMessage2(1, Cards.LocalesClass.GetMessage("TransferRecAccountBad"), "", LocalesClass.GetMessage("OK"), "", null, SlPopupPage, SlPopupShadowPage);
+                App.RootPg.showAppMessage2(1, LocalesClass.GetMessage("TransferRecAccountBad"), "", LocalesClass.GetMessage("OK"), "", null, SlPopupPage, SlPopupShadowPage);
                 isActive = false;
                 return;
             }
@@ -728,7 +728,7 @@ namespace ValsaTo
             }
             if (string.IsNullOrEmpty(vLs))
             {
-                App.RootPg.showAppMessage2(1, Cards.LocalesClass.GetMessage("TransferRecAccountBad"), "", LocalesClass.GetMessage("OK"), "", null, SlPopupPage, SlPopupShadowPage);
+                App.RootPg.showAppMessage2(1, LocalesClass.GetMessage("TransferRecAccountBad"), "", LocalesClass.GetMessage("OK"), "", null, SlPopupPage, SlPopupShadowPage);
                 isActive = false;
                 return;
             }

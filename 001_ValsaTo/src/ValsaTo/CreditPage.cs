@@ -127,7 +127,7 @@ namespace ValsaTo
             }.CreatorStack("HFE,VFE", "Shadow_Background");
 
             //Кнопка перехода к выписке по кредиту
-            SlBottomButton = new StandartButtonBottom("300", 1, "btnDepositCurrentRee", "\uF15C", OnButCreditCurrentReestrClicked);
+            SlBottomButton = new StandartButtonBottom("300", 1, "DepositMustReestsNow", "\uF15C", OnButCreditCurrentReestrClicked);
 
             #endregion
             #region "CreditDetails"

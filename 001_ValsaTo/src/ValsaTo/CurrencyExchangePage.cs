@@ -288,7 +288,7 @@ namespace ValsaTo
             Label lbSendName = DalroNo.CreatorClass.CreatorLabel(new Label(), "HS,LBT", "CentralPanel_Text", "56", null, "namesendsource", null, null, null, null);
             Grid grSend = DalroNo.CreatorClass.CreatorGrid(new Grid(), null, "5,30,30,20,5", "5,45*,40*,15*,5", null, "HS", false);
             grSend.Children.Add(DalroNo.CreatorClass.CreatorLabel(new Label(), "FB", "CentralPanel_Text", "56", null, null, "TransferCurrencySender", null, null, null), 1, 1);
-            grSend.Children.Add(DalroNo.CreatorClass.CreatorLabel(new Label(), "LBT", "CentralPanel_Text", "56", null, "numbersource", null, null, null, null), 1, 2);
+            grSend.Children.Add(DalroNo.CreatorClass.CreatorLabel(new Label(), "LBT", "CentralPanel_Text", "56", null, "numbersourcesend", null, null, null, null), 1, 2);
             grSend.Children.Add(DalroNo.CreatorClass.CreatorLabel(new Label(), "HFE,HTE,FB,LBN", "CentralPanel_Text", "60", null, "sendreststr", null, null, null, null), 2, 2);
             grSend.Children.Add(DalroNo.CreatorClass.CreatorLabel(new Label(), "HFE,HTE,FB", "CentralPanel_Text", "60", null, "currencyisosend", null, null, null, null), 3, 2);
             grSend.Children.Add(lbSendName, 1, 3);
@@ -297,7 +297,7 @@ namespace ValsaTo
             Label lbRecName = DalroNo.CreatorClass.CreatorLabel(new Label(), "HS,LBT", "CentralPanel_Text", "56", null, "namesource", null, null, null, null);
             Grid grRec = DalroNo.CreatorClass.CreatorGrid(new Grid(), null, "5,30,30,20,5", "5,45*,40*,15*,5", null, "HS", false);
             grRec.Children.Add(DalroNo.CreatorClass.CreatorLabel(new Label(), "FB", "CentralPanel_Text", "56", null, null, "TransferCurrencyReceiver", null, null, null), 1, 1);
-            grRec.Children.Add(DalroNo.CreatorClass.CreatorLabel(new Label(), "LBT", "CentralPanel_Text", "56", null, "numbersourcesend", null, null, null, null), 1, 2);
+            grRec.Children.Add(DalroNo.CreatorClass.CreatorLabel(new Label(), "LBT", "CentralPanel_Text", "56", null, "numbersource", null, null, null, null), 1, 2);
             grRec.Children.Add(DalroNo.CreatorClass.CreatorLabel(new Label(), "HFE,HTE,FB,LBN", "CentralPanel_Text", "60", null, "reststr", null, null, null, null), 2, 2);
             grRec.Children.Add(DalroNo.CreatorClass.CreatorLabel(new Label(), "HFE,HTE,FB", "CentralPanel_Text", "60", null, "currencyiso", null, null, null, null), 3, 2);
             grRec.Children.Add(lbRecName, 1, 3);

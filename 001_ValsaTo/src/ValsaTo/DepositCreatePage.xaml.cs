@@ -903,7 +903,7 @@ namespace ValsaTo
             catch { }
 
             //определяем куда возвращать деньги
-            ReturnRetSource(vIdRowSource);
+            ReturnRetStartSource(vTypeSource, vIdSource);
         }
 
         // Обработка свайпа для вызова меню

@@ -193,7 +193,7 @@ namespace ValsaTo
         public void SetDepositData(DepositItemClass depo)
         {
             pcurritem = depo;
-            entNameDeposit.Text = pcurritem.cname;
+            entNameDeposit.Text = pcurritem.name;
         }
 
         async void OnButStartRenameClicked(object sender, EventArgs e)

@@ -1494,7 +1494,7 @@ namespace ValsaTo
                         // PreStartLogout runs only if the user confirms.
                         App.RootPg.showAppMessage2(2, DalroNo.LocalesClass.GetMessage("GoToExitAppRequest") + @" ?", DalroNo.LocalesClass.GetMessage("GoToExitAppHeader"), DalroNo.LocalesClass.GetMessage("sayYes"), DalroNo.LocalesClass.GetMessage("sayNo"), PreStartLogout, tmpSlPop, tmpSlShad);
 
-                        break;
+                        return;
                     }
                 case "message":
                     {
@@ -1727,8 +1727,9 @@ namespace ValsaTo
             }
 
 
-            // Whatever branch ran, the popup last registered through App.SetPopupStack is hidden
-            // at the end. This also hides any error dialog that branch left showing.
+            // Whatever branch ran (but exit, whose question stays open), the popup last registered
+            // through App.SetPopupStack is hidden at the end. This also hides any error dialog that
+            // branch left showing.
             if (App.slShadow != null)
             {
                 App.slShadow.IsVisible = false;

@@ -140,7 +140,7 @@ namespace ValsaTo
           //BOTTOM designer
           //****************************************************************************************************************************************
           stBottomPanel = new StandartButtonBottomNext("cancel", "*Cancel", OnButRetClicked, "next", "NextStep", OnButStartSafeClicked,
-                                                                "exec", "sayYes", OnButFinishSafeClicked);
+                                                                null, null, null, "exec", "sayYes", OnButFinishSafeClicked);
 
 
           //Main central designer

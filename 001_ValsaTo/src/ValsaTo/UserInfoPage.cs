@@ -286,6 +286,7 @@ namespace ValsaTo
 
         public void DoLoginChangeOk()
         {
+            lblLogin.Text = vLogin = vNewLogin;
             entNewLogin.Text = "";
         }
         #endregion

@@ -76,10 +76,8 @@ namespace BankServer
             }
             long credit = shown.Where(x => Delta(x.Op) > 0).Sum(x => Delta(x.Op));
             long debet = -shown.Where(x => Delta(x.Op) < 0).Sum(x => Delta(x.Op));
-            // Balance at the end of the period: after the last operation up to date[last].
-            var atEnd = rows.FirstOrDefault(x => OpTime(x.Op).Date <= d2);
-            long saldo = atEnd.Op != null ? atEnd.After : rest;
-            return J.Ok(new { opers, credit, debet, saldo });
+            // saldo is shown as the period's difference ("Разница"): credits less debits.
+            return J.Ok(new { opers, credit, debet, saldo = credit - debet });
         }
 
         [Handler("ClientOperation", "getDocData")]

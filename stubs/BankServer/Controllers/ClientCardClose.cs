@@ -76,7 +76,7 @@ namespace BankServer
             acc.closed = "1"; acc.date = J.Today; acc.closerb24 = "1";
             foreach (var k in c.cards.Where(k => k.accountid == acc.id))
             {
-                k.statcode = "1"; k.stattext = "Закрыта"; k.closerb24 = "1";
+                k.statcode = "1"; k.stattext = "Закрыта"; k.closerb24 = "1"; k.mbwork = "0";
             }
             c.requests.Add(new ClientRequest
             {

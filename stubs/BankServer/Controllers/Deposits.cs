@@ -84,7 +84,8 @@ namespace BankServer
             if (r["elementschedule"] != "")
             {
                 if (t.canadd != "T") return J.Error("Депозит «" + t.name + "» не пополняется");
-                src2 = r["cardid2"] != "" ? SourceAccount(c, "card", r["cardid2"], "") : SourceAccount(c, "account", "", r["account2"]);
+                // No "other source" chosen (cardid2 and account2 ""): the top-ups come from the opening source.
+                src2 = r["cardid2"] != "" ? SourceAccount(c, "card", r["cardid2"], "") : r["account2"] != "" ? SourceAccount(c, "account", "", r["account2"]) : src;
                 if (src2 == null) return J.Error("Источник регулярного пополнения не найден");
                 if (src2.currnbu != r["currnbu"]) return J.Error("Валюта источника пополнения не совпадает с валютой депозита");
                 if (!long.TryParse(r["amountadd"], out long add) || add < t.amountaddmin || add > t.amountaddmax)

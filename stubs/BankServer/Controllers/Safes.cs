@@ -53,6 +53,7 @@ namespace BankServer
             src.rest -= q.fee;
             var s = c.safes.First(x => x.id == q.safeid);
             s.datefinish = q.datefinish;
+            s.expdateguarant = q.datefinish;   // powers of attorney for the box run to the lease end
             r.State.SafeRequests.Remove(q);
             ClientDepositController.AddRequest(r, q.id, "safe", "0", "Продление аренды сейфа №" + s.num, "Договор " + s.ndoc + "|До " + s.datefinish + "|Оплата " + ClientDepositController.Money(q.fee) + " UAH");
             return J.Ok();

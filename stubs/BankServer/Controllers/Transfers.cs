@@ -241,6 +241,8 @@ namespace BankServer
             var next = DateTime.Today.AddDays(1);
             if (kind == "4") while ((int)next.DayOfWeek != n % 7) next = next.AddDays(1);
             if (kind == "9") while (next.Day != Math.Min(n, DateTime.DaysInMonth(next.Year, next.Month))) next = next.AddDays(1);
+            if (kind == "7") next = new DateTime(next.Year, next.Month, 1).AddMonths(next.Day == 1 ? 0 : 1);
+            if (kind == "8") next = new DateTime(next.Year, next.Month, DateTime.DaysInMonth(next.Year, next.Month));
             if (next > until) return "Дата окончания раньше первого платежа";
             string name = r.State.ScheduleTypes.FirstOrDefault(x => x.id == kind)?.name ?? (kind == "4" ? "Еженедельно" : kind == "9" ? "Ежемесячно" : "Регулярно");
             var sch = new Schedule
@@ -331,7 +333,8 @@ namespace BankServer
             if (t.dstmfo != OwnMfo && dest.Length < 5) return J.Error("Укажите назначение платежа");
             if (dest == "") dest = t.kind;
             var country = r.State.RuleCountries.FirstOrDefault(x => x.code == r["countryrec"] && r["countryrec"] != "");
-            return Create(r, t, dest, country == null ? "" : "Нерезидент: " + country.name, true);
+            // A regular payment is active at once: TransferPage and DepositAddPage skip the code step on purpose (vNotSms / templateChecked "1").
+            return Create(r, t, dest, country == null ? "" : "Нерезидент: " + country.name, false);
         }
 
         /// <summary>Card-to-card: a UAH source, a valid 16-digit card; a card of this bank is credited, any other card's money leaves.</summary>

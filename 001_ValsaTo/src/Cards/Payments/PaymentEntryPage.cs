@@ -219,7 +219,7 @@ namespace Cards.Payments
                 Children = 
                 {
                     DalroNo.CreatorClass.CreatorLabel(new Label() { Margin = new Thickness(0, 0, 0, 10) }, "HCE,VS,HTC,VTS,LBW", "CentralPanel_Text", "48", null, "addr_text", null, null, null, "addr_isVisible"),
-                    DalroNo.CreatorClass.CreatorLabel(new Label(), "HCE,VS,HTC,VTS,LBW", "CentralPanel_Text", "50", null, null, "PaySource", null, null, null),
+                    DalroNo.CreatorClass.CreatorLabel(new Label(), "HCE,VS,HTC,VTS,LBW", "CentralPanel_Text", "50", null, null, "*PaySource", null, null, null),
                     DalroNo.CreatorClass.CreatorLabel(new Label() { Margin = new Thickness(0, 0, 0, 10) }, "HCE,VS,HTC,VTS,LBW", "CentralPanel_Text", "52", null, "paysource_infostr", null, null, null, null),
                 }
             }, "VFE,HF", null, null, null);
