@@ -346,7 +346,7 @@ namespace ValsaTo.Tests
                 run.Host.Tap("Далее");
                 run.Host.Tap("Далее");
                 Assert.Contains("Значение \"Сумма платежа\" содержит недопустимую сумму 0.00", run.Screen);
-                Assert.Empty(run.Client().basket.Where(o => o.sid == "41"));
+                Assert.DoesNotContain(run.Client().basket, o => o.sid == "41");
             }
         }
 
