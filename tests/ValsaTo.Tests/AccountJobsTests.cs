@@ -10,15 +10,6 @@ namespace ValsaTo.Tests
     /// <summary>Jobs 26-31: accounts, opening and closing, certificates, documents, sent requests.</summary>
     public class AccountJobsTests
     {
-        /// <summary>Logged in as ivanov, with the app's 1.2 s re-tap guard after each action
-        /// (ConfigClass.waitAfterPush) cut to 0: the driver waits for every tap to finish anyway.</summary>
-        static AppRun LoggedIn()
-        {
-            var run = AppRun.LoggedIn();
-            DalroNo.ConfigClass.waitAfterPush = 0;
-            return run;
-        }
-
         static void OpenAccounts(AppRun run)
         {
             run.Host.Tap("Меню");
@@ -45,7 +36,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void AccountsListShowsActiveAndClosedAccountsWithDetails()
         {
-            using (var run = LoggedIn())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 OpenAccounts(run);
                 string s = run.Screen;
@@ -69,7 +60,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void OpeningAnAccountAsksForFeeSourceAndCurrencyAndAddsIt()
         {
-            using (var run = LoggedIn())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 OpenAccounts(run);
                 run.Host.Tap("<f067>");
@@ -100,7 +91,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void ClosingAnAccountMovesTheRestToMyCardAndListsItAsClosed()
         {
-            using (var run = LoggedIn())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 OpenAccounts(run);
                 run.Host.Tap("UA033065000000026200000100003");
@@ -130,7 +121,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void ClosingACardClosesItsAccountAndListsItAmongInactiveCards()
         {
-            using (var run = LoggedIn())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 run.Host.Tap("Меню");
                 run.Host.Tap("Карты");
@@ -154,7 +145,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void CloseChecksTheRecipientAndShowsTheServersRefusal()
         {
-            using (var run = LoggedIn())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 OpenAccounts(run);
                 run.Host.Tap("UA033065000000026200000100003");
@@ -197,7 +188,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void OrderingACertificatePaysTheFeeAndListsIt()
         {
-            using (var run = LoggedIn())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 OpenAccounts(run);
                 run.Host.Tap("UA383065000000026250000100001");
@@ -227,7 +218,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void DocumentsRefusedByTheServerShowItsMessage()
         {
-            using (var run = LoggedIn())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 lock (run.Server.State) run.Client().AccountById("105").rest = 1000;
                 run.Host.Tap("Справки и реквизиты");                  // StartPage, card 1234
@@ -259,7 +250,7 @@ namespace ValsaTo.Tests
         public void RequisitesComeAsPicturePdfAndEmail()
         {
             using (var log = new ConsoleLog())
-            using (var run = LoggedIn())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 OpenAccounts(run);
                 run.Host.Tap("UA383065000000026250000100001");
@@ -301,7 +292,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void SentRequestsListsTheCardRequestsAndPrintsOne()
         {
-            using (var run = LoggedIn())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 OpenAccounts(run);
                 run.Host.Tap("<f067>");

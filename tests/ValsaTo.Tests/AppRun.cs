@@ -35,6 +35,17 @@ namespace ValsaTo.Tests
             return run;
         }
 
+        /// <summary>
+        /// Logged in, with the pages' 1.2 s double-tap guard (ConfigClass.waitAfterPush) set to no time:
+        /// the driver sends one command at a time and waits for the app anyway. The next boot resets it.
+        /// </summary>
+        public static AppRun LoggedInWithoutTapGuard()
+        {
+            var run = LoggedIn();
+            DalroNo.ConfigClass.waitAfterPush = 0;
+            return run;
+        }
+
         public string Screen => Host.Screen();
 
         public void Dispose()

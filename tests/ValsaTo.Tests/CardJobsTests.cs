@@ -23,23 +23,12 @@ namespace ValsaTo.Tests
         /// <summary>Picks a row of the open source or list picker.</summary>
         static string PickRow(AppRun run, string text) => TapItem(run, "row", text);
 
-        /// <summary>
-        /// Logged in as ivanov. The pages' double-tap guard (held 1.2 s after each action) is set to
-        /// no time: the driver sends one command at a time and waits for the app anyway.
-        /// </summary>
-        static AppRun Run()
-        {
-            var run = AppRun.LoggedIn();
-            DalroNo.ConfigClass.waitAfterPush = 0;
-            return run;
-        }
-
         static long Rest(AppRun run, string accountId) => run.Client().AccountById(accountId).rest;
 
         [Fact]
         public void MainScreenShowsCardsFlipsACardAndRefreshesBalances()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 string screen = run.Screen;
                 Assert.Contains("IVAN IVANOV 15,340.50 UAH", screen);
@@ -61,7 +50,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void CardsSectionArrangesCardsAndListsClosedOnes()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 run.Host.Tap("Меню");
                 Assert.Contains("Действующие карты (4)", run.Host.Tap("Карты"));
@@ -85,7 +74,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void VirtualCardIsOrderedAndItsFeeTakenFromTheSource()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 run.Host.Tap("Меню");
                 run.Host.Tap("Карты");
@@ -113,7 +102,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void ReissueIsRequestedForTheBranchPickedFromAFilteredList()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 Assert.Contains("100.00 UAH", run.Host.Tap("Перевыпуск карты"));
                 run.Host.Tap("Источник");
@@ -136,7 +125,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void BlockedCardShowsBlockedOnTheMainScreenAndCanBeUnblocked()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 SelectCard(run, 3);
                 run.Host.Tap("Блокировать карту");
@@ -156,7 +145,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void UnblockRequestChargesItsFeeAndActivatesTheCard()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 SelectCard(run, 4);
                 run.Host.Tap("Разблокировать карту");
@@ -178,7 +167,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void PinBySmsShowsTheFeeOfTheChosenSourceAndTakesIt()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 run.Host.Tap("SMS с ПИН-кодом");
                 Assert.Contains(NoFeeSource, run.Host.Tap("Выполнить"));
@@ -196,7 +185,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void CvvBySmsIsRequestedForTheVirtualCard()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 SelectCard(run, 3);
                 run.Host.Tap("SMS с CVV-кодом");
@@ -215,7 +204,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void CreditLimitIsRequestedOnceAndASecondRequestIsRefused()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 run.Host.Tap("Лимит овердрафта");
                 Assert.Contains("Паспорт потребительского кредита (стенд банка)", run.Host.Tap("Паспорт потребительского кредита"));
@@ -232,7 +221,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void SecurityRuleIsAddedForACountryListedAndDeleted()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 run.Host.Tap("Настройки безопасности");
                 run.Host.Tap("Добавить");
@@ -261,7 +250,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void SpendingLimitsAreSetAndListedOnTheCard()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 run.Host.Tap("Настройки безопасности");
                 run.Host.Tap("Добавить");
@@ -291,7 +280,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void SmsPhoneFromContactsIsAddedListedAndRemoved()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 run.Host.Tap("SMS-информирование");
                 run.Host.Tap("Добавить телефон");
@@ -317,7 +306,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void CardIsRenamed()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 run.Host.Tap("Переименовать карту");
                 run.Host.Type("Новое название", "  Основная  ");
@@ -330,7 +319,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void InterestOnTheBalanceIsActivated()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 run.Host.Tap("Активировать");
                 Assert.Contains(Done, run.Host.Tap("Сохранить"));
@@ -345,7 +334,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void StatementListsTheOperationsOfThePeriodWithDetails()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 run.Host.Tap("Смотреть выписку");
                 var dates = run.Host.Items.Where(i => i.Kind == "date").ToList();
@@ -370,7 +359,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void CardIsToppedUpFromAnotherBanksCardOnTheAcquirersPage()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 run.Host.Tap("Пополнить свою карту");
                 Assert.Contains("Сумма операции некорректна", run.Host.Tap("Далее"));
@@ -402,7 +391,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void FeeIsRefusedWhenTheSourceCannotPayItAndNothingChanges()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 lock (run.Server.State) run.Client().AccountById("105").rest = 500;
                 run.Host.Tap("SMS с ПИН-кодом");
@@ -417,7 +406,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void RuleAndLimitFormsRefuseBadDatesAndCounts()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 run.Host.Tap("Настройки безопасности");
                 run.Host.Tap("Добавить");

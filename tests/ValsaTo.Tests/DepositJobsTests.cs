@@ -8,14 +8,6 @@ namespace ValsaTo.Tests
     /// <summary>Jobs 32-42: deposits, loans, safe boxes, powers of attorney, documents for review, run as the user runs them.</summary>
     public class DepositJobsTests
     {
-        /// <summary>Logged in as ivanov; the pages' 1.2 s double-tap guard set to no time (the driver waits for the app anyway).</summary>
-        static AppRun Run()
-        {
-            var run = AppRun.LoggedIn();
-            DalroNo.ConfigClass.waitAfterPush = 0;
-            return run;
-        }
-
         static string Open(AppRun run, string menu)
         {
             run.Host.Tap("Меню");
@@ -50,7 +42,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void Job32_DepositsListDetailsStatementAgreementAndArchive()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 string screen = Open(run, "Депозиты");
                 Assert.Contains("Текущие депозиты (2)", screen);
@@ -81,7 +73,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void Job33_OpenedDepositWithATopUpNowTakesTheMoneyAndIsListed()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 Open(run, "Депозиты");
                 Float(run, "Открыть новый депозит");
@@ -106,7 +98,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void Job34_TopUpOnceChecksTheAmountRefusesAWrongCodeAndMovesTheMoney()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 Open(run, "Депозиты");
                 Row(run, "Накопительный");
@@ -137,7 +129,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void Job35_WithdrawIsSentToTheBranchOrPaidOutAfterTheSmsCode()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 Open(run, "Депозиты");
                 Row(run, "Пенсионный");
@@ -165,7 +157,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void Job36_RenameStartsFromTheDepositsNameAndRenamesIt()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 Open(run, "Депозиты");
                 Row(run, "Накопительный");
@@ -186,7 +178,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void Job37_AutoProlongationTurnsOffAndOn()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 Open(run, "Депозиты");
                 Row(run, "Накопительный");
@@ -204,7 +196,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void Job38_LoansWithStatementsAndArchive()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 string screen = Open(run, "Кредиты");
                 Assert.Contains("Текущие кредиты (2)", screen);
@@ -225,7 +217,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void Job39_SafeBoxesListDetailsAgreementAndRequests()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 string screen = Open(run, "Сейфовые ячейки");
                 Assert.Contains("Текущие договора (2)", screen);
@@ -243,7 +235,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void Job40_ProlongingALeaseRefusesAnEarlierDateAndChargesTheQuotedFee()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 Open(run, "Сейфовые ячейки");
                 Row(run, "S-501");
@@ -270,7 +262,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void Job41_PowerOfAttorneyIsCheckedCreatedAndListed()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 Open(run, "Сейфовые ячейки");
                 Row(run, "S-501");
@@ -302,7 +294,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void Job42_DocumentsForReviewOpenThePrintableOne()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 string screen = Open(run, "Для ознакомления");
                 Assert.Contains("Договор аренды сейфа S-502 01.07.2026 10:15:00 Сумма 910.00", screen);
@@ -315,7 +307,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void DepositWizardChecksTheAmountsKeepsTheReturnOnTheSourceAndShowsTheServersRefusal()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 Open(run, "Депозиты");
                 Float(run, "Открыть новый депозит");
@@ -349,7 +341,7 @@ namespace ValsaTo.Tests
         [Fact]
         public void RegularTopUpFromTheSchedulesListsOnlyTopUpDepositsAndRunsNow()
         {
-            using (var run = Run())
+            using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 Open(run, "Расписание");
                 string screen = Float(run, "Пополнить депозит");

@@ -103,7 +103,7 @@ namespace BankServer
             string pan = Regex.Replace(r["pan"], @"[\s-]", "");
             string error = "";
             if (t.status != "registered") error = "Платёж не зарегистрирован банком получателя";
-            else if (!Regex.IsMatch(pan, @"^\d{16}$") || !Luhn(pan)) error = "Неверный номер карты";
+            else if (!Regex.IsMatch(pan, @"^\d{16}$") || !PaymentMBController.Luhn(pan)) error = "Неверный номер карты";
             else if (!DateTime.TryParseExact(r["exp"].Trim(), "MM/yy", CultureInfo.InvariantCulture, DateTimeStyles.None, out var exp) || exp.AddMonths(1) <= DateTime.Today)
                 error = "Неверный срок действия карты";
             else if (!Regex.IsMatch(r["cvv"].Trim(), @"^\d{3}$")) error = "Неверный CVV";
@@ -123,18 +123,6 @@ namespace BankServer
             });
             r.Html = Done(t);
             return J.Ok();
-        }
-
-        static bool Luhn(string digits)
-        {
-            int sum = 0;
-            for (int i = 0; i < digits.Length; i++)
-            {
-                int d = digits[digits.Length - 1 - i] - '0';
-                if (i % 2 == 1) { d *= 2; if (d > 9) d -= 9; }
-                sum += d;
-            }
-            return sum % 10 == 0;
         }
     }
 }

@@ -50,7 +50,7 @@ namespace BankServer
             return t;
         }
 
-        static bool Luhn(string digits)
+        internal static bool Luhn(string digits)
         {
             int sum = 0;
             for (int i = 0; i < digits.Length; i++)
