@@ -142,6 +142,19 @@ namespace ValsaTo.Tests
                 Assert.Contains("== LoginPage ==", run.Host.Tap("Выполнить"));
                 Assert.Empty(run.Server.State.Sessions);
                 Assert.Contains("Фин телефон", run.Host.Tap("Изменить пользователя"));
+
+                // Another client in the same run gets a start page of their own.
+                run.Host.Type("Фин телефон", "0991234500");
+                run.Host.Tap("Далее");
+                run.Host.Type("Ваш логин", "bondar");
+                run.Host.Tap("Далее");
+                run.Host.Type("Пароль пользователя", "Passw0rd5");
+                string start = run.Host.Tap("Войти");
+                Assert.Contains("== StartPage ==", start);
+                Assert.Contains("Данные о картах отсутствуют", start);
+                Assert.Contains("[Перейти к счетам]", start);
+                Assert.DoesNotContain("IVAN IVANOV", start);
+                Assert.Single(Regex.Matches(start, "41.00/ 41.50"));
             }
         }
 

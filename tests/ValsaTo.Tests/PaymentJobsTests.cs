@@ -218,10 +218,13 @@ namespace ValsaTo.Tests
                 run.Host.Tap("Оплатить");
                 Assert.Contains("Нет выделенных платежей", run.Screen);
                 run.Host.Tap("OK");
+                run.Host.Tap("414949******1234 15,340.50 UAH Зарплатная");
+                run.Host.Tap("Текущий счёт <f570> 26200000100003 5,000.00 UAH");   // a source other than the first
+                Assert.Contains("26200000100003 5,000.00 UAH Текущий счёт", run.Screen);
                 run.Host.Tap("Комиссия за обслуживание счёта");
                 run.Host.Tap("Оплатить");
                 Assert.Contains("Действие выполнено Сумма 120.00", run.Screen);
-                Assert.Equal(Salary - 12000, Rest(run));
+                Assert.Equal((Salary, 500000 - 12000), (Rest(run), Rest(run, "103")));
                 Assert.Equal("1202", run.Client().debts.Single().id);
                 run.Host.Tap("OK");
                 run.Host.Back();

@@ -307,6 +307,11 @@ namespace ValsaTo.Tests
                 {
                     Assert.Contains("Ласкаво просимо до RB24", again.Screen());
                     Assert.Contains("{Passw0rd1}", again.Type("Пароль", "Passw0rd1"));
+                    string start = again.Tap("Увійти");
+                    Assert.Contains("[Кошик]", start);
+                    Assert.Contains("[Особисті налаштування]", start);
+                    Assert.Contains("[Вихід та скидання налаштувань]", start);
+                    Assert.Contains("[Курси валют]", start);
                     Assert.Empty(again.Errors);
                 }
             }

@@ -504,7 +504,7 @@ namespace ValsaTo
             isActive = true;
             try
             {
-                App.RootPg.showSourcePaymentViewDialog("0", SetSelectedDataReturnSource, SlPopupPage, SlPopupShadowPage);
+                App.RootPg.showSourcePaymentViewDialogExists(inputSourceItemCollection, SetSelectedDataReturnSource, SlPopupPage, SlPopupShadowPage);
             }
             catch { }
             isActive = false;

@@ -1784,6 +1784,7 @@ namespace ValsaTo
 
             await Navigation.PushAsync(App.LoginPg);
             Navigation.RemovePage(App.StartPg);
+            App.StartPg = new StartPage();
         }
 
         /// <summary>

@@ -98,6 +98,21 @@ namespace ValsaTo
 
             InitializeComponent();
 
+            lblVersionAlert.Text = DalroNo.LocalesClass.GetMessage("VersionAlert");
+            lblVersionAlertRequest.Text = DalroNo.LocalesClass.GetMessage("VersionAlertRequest");
+            lblCancel.Text = DalroNo.LocalesClass.GetMessage("Cancel");
+            lblNameMainMenu.Text = DalroNo.LocalesClass.GetMessage("NameMainMenu");
+            lblMyRequests.Text = DalroNo.LocalesClass.GetMessage("MyRequests");
+            lblMyBasket.Text = DalroNo.LocalesClass.GetMessage("MyBasket");
+            lblMyTools.Text = DalroNo.LocalesClass.GetMessage("MyTools");
+            lblMyBankConnect.Text = DalroNo.LocalesClass.GetMessage("MyBankConnect");
+            lblMyExit.Text = DalroNo.LocalesClass.GetMessage("MyExit");
+            lblMyImageDoc.Text = DalroNo.LocalesClass.GetMessage("MyImageDoc");
+            lblConnectToBank.Text = DalroNo.LocalesClass.GetMessage("ConnectToBank");
+            lblCurrencyRateHeader.Text = DalroNo.LocalesClass.GetMessage("CurrencyRateHeader");
+            lblNoCards.Text = Cards.LocalesClass.GetMessage("NoCards");
+            lblNoClosedCards.Text = Cards.LocalesClass.GetMessage("NoClosedCards");
+
             DoInitialize();
 
             BindingContext = this;
@@ -115,7 +130,7 @@ namespace ValsaTo
             Task.Run(() => Initialization());
 
 
-            btnGoToAccount.setStandartActiveButton(OnAccountMobileItemClick, "*GoToAccount");
+            btnGoToAccount.setStandartActiveButton(OnAccountMobileItemClick, "*NoCardsGoToAccount");
 
             // Pushed messages are shown as an info popup only while isAppearing is false.
             // Otherwise they are just logged.
