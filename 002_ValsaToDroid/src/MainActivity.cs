@@ -15,6 +15,7 @@ namespace ValsaTo.Droid
         {
             base.OnCreate(savedInstanceState);
 
+            SetDisplayParams();
             CreateNotificationChannel();
 
             // A notification tap starts this activity with the message's data as extras; its body
@@ -24,6 +25,21 @@ namespace ValsaTo.Droid
             {
                 MessagingCenter.Send<string>(body, "OnMessageReceived");
             }
+        }
+
+        // The app's layout reads the device's display: its size in pixels and in dp, density, dpi
+        // and font scale.
+        void SetDisplayParams()
+        {
+            var metrics = Resources.DisplayMetrics;
+            App.screenWidthReal = metrics.WidthPixels;
+            App.screenHeightReal = metrics.HeightPixels;
+            App.screenWidth = (int)(metrics.WidthPixels / metrics.Density);
+            App.screenHeight = (int)(metrics.HeightPixels / metrics.Density);
+            App.DisplayMetricsDensity = metrics.Density;
+            App.DisplayMetricsXdpi = metrics.Xdpi;
+            App.DisplayMetricsYdpi = metrics.Ydpi;
+            App.fontScale = Resources.Configuration.FontScale;
         }
 
         void CreateNotificationChannel()

@@ -140,5 +140,13 @@ namespace Android.Content.Res
 {
     public class Resources
     {
+        public Android.Util.DisplayMetrics DisplayMetrics { get; } = new Android.Util.DisplayMetrics();
+        public Configuration Configuration { get; } = new Configuration();
+    }
+
+    // The user's settings; the default font size.
+    public class Configuration
+    {
+        public float FontScale { get; } = 1f;
     }
 }

@@ -313,6 +313,8 @@ namespace ValsaTo.Host
         public string Submit(string target) => Command(() => DoSubmit(Find(target, true)));
         public string Pick(string target, int index) => Command(() => DoPick(Find(target), index));
         public string Swipe(string target, string direction) => Command(() => DoSwipe(Find(target), direction));
+        /// <summary>A long press, as the phone's effect for effects.LongPressedEffect detects it.</summary>
+        public string LongPress(string target) => Command(() => DoLongPress(Find(target), target.Trim().Trim('"')));
         public string Answer(string button) => Tap(button);
         public string Back() => Command(DoBack);
         public string Wait(int ms) => Command(() => Loop.PumpFor(ms));
@@ -330,7 +332,11 @@ namespace ValsaTo.Host
         });
 
         /// <summary>The user taps the newest notification in the shade.</summary>
-        public string OpenNotification() => Command(() => Notifications.Open(Notifications.Posted.Count - 1));
+        public string OpenNotification() => Command(() =>
+        {
+            if (Notifications.Posted.Count == 0) { Notice("no notification to open"); return; }
+            Notifications.Open(Notifications.Posted.Count - 1);
+        });
 
         static Android.App.NotificationManager Notifications =>
             (Android.App.NotificationManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.NotificationService);
@@ -349,6 +355,7 @@ namespace ValsaTo.Host
                 case "submit": return Submit(Arg(1));
                 case "pick": return Pick(Arg(1), int.Parse(Arg(2)));
                 case "swipe": return Swipe(Arg(1), Arg(2));
+                case "longpress": return LongPress(Arg(1));
                 case "back": return Back();
                 case "wait": return Wait(args.Count > 1 ? int.Parse(args[1]) : 1000);
                 case "card": return Card(Arg(1));
@@ -362,7 +369,7 @@ namespace ValsaTo.Host
 
         public const string Help =
             "commands: show | tap N|\"text\" | type N|\"text\" value | submit N (Enter) | pick N index | swipe N left|right|down (pull to refresh)\n" +
-            "          back | wait ms | card <number> (NFC / card scanner) | scan <text> (QR scanner; \\n = line break)\n" +
+            "          longpress N|\"text\" | back | wait ms | card <number> (NFC / card scanner) | scan <text> (QR scanner; \\n = line break)\n" +
             "          push title | body (a push message) | open (tap the notification) | quit";
 
         string Command(Action action)
@@ -625,6 +632,16 @@ namespace ValsaTo.Host
             if (nfc.Read(number)) return;
             if (cardScan != null && !cardScan.Task.IsCompleted) { cardScan.SetResult(number); return; }
             Notice("no card reader is open");
+        }
+
+        void DoLongPress(ScreenItem it, string text)
+        {
+            if (Gone(it)) return;
+            // The pressed view: the item's own, or the one inside it whose text was named.
+            var pressed = new[] { it.Element }.Concat(Descendants(it.Element)).FirstOrDefault(e =>
+                effects.LongPressedEffect.GetCommand(e) != null && (int.TryParse(text, out _) || ((e as Label)?.Text ?? "").Contains(text)));
+            if (pressed == null) { Notice($"{it.Number} does not react to a long press"); return; }
+            effects.LongPressedEffect.GetCommand(pressed).Execute(effects.LongPressedEffect.GetCommandParameter(pressed));
         }
 
         void DoScan(string text)

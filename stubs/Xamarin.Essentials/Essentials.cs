@@ -1,8 +1,8 @@
 // Stand-in for the Xamarin.Essentials package, whose netstandard build throws on every member the
 // app calls. These do the work on this machine instead of a phone: SecureStorage in a file of the
-// data folder (VALSATO_DATA, else ~/.valsato), Clipboard in memory, Launcher/Browser/PhoneDialer/Share
-// print what they would open, Permissions are granted, DeviceInfo describes this machine, Contacts
-// are read from contacts.txt in the data folder ("Name;phone;phone" a line).
+// data folder (VALSATO_DATA, else ~/.valsato), Clipboard in memory (it prints what is copied),
+// Launcher/Browser/PhoneDialer/Share print what they would open, Permissions are granted, DeviceInfo
+// describes this machine, Contacts are read from contacts.txt in the data folder ("Name;phone;phone" a line).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -66,7 +66,7 @@ namespace Xamarin.Essentials
     {
         static string text;
         public static Task<string> GetTextAsync() => Task.FromResult(text);
-        public static Task SetTextAsync(string value) { text = value; return Task.CompletedTask; }
+        public static Task SetTextAsync(string value) { text = value; Console.WriteLine("[clipboard] " + value); return Task.CompletedTask; }
     }
 
     public static class Launcher

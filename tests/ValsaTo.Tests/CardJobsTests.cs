@@ -37,6 +37,9 @@ namespace ValsaTo.Tests
                 Assert.Contains("SMS с ПИН-кодом", screen);
 
                 Assert.Contains("№ 4149 4900 0000 1234 IBAN UA383065000000026250000100001 08/2028", run.Host.Tap("IVAN IVANOV 15,340.50 UAH"));
+                // A long press on the number copies it; the label shows its text again after a second.
+                Assert.Contains("№ 4149 4900 0000 1234 IBAN", run.Host.LongPress("4149 4900 0000 1234"));
+                Assert.Equal("4149 4900 0000 1234", Xamarin.Essentials.Clipboard.GetTextAsync().Result);
                 screen = SelectCard(run, 3);
                 Assert.Contains("SMS с CVV-кодом", screen);
                 Assert.DoesNotContain("SMS с ПИН-кодом", screen);

@@ -260,8 +260,8 @@ namespace ValsaTo.Tests
                 run.Host.Tap("<f129>");
                 string screen = run.Host.Tap("Параметры дисплея");
                 Assert.Contains("== alert: DISPLAY DATA ==", screen);
-                Assert.Contains("screenD2X=1", screen);
-                Assert.Contains("fontScale=1", screen);
+                Assert.Contains("screenWidthReal=1080 screenHeightReal=1920 screenWidth=360 screenHeight=640 screenD2X=1", screen);
+                Assert.Contains("DisplayMetricsDensity=3 DisplayMetricsYdpi=480 DisplayMetricsXdpi=480 fontScale=1", screen);
                 Assert.Contains("== LoginPage ==", run.Host.Answer("OK"));
             }
         }
