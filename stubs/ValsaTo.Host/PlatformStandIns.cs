@@ -104,12 +104,13 @@ namespace ValsaTo.Host
         protected override void DisableTimer() { timer?.Dispose(); timer = null; }
     }
 
-    /// <summary>A 360x640 dp phone at density 3.</summary>
+    /// <summary>The phone of the Android stand-in's display (a 360x640 dp phone at density 3).</summary>
     public sealed class HostDeviceInfo : DeviceInfo
     {
-        public override Size PixelScreenSize => new Size(1080, 1920);
-        public override Size ScaledScreenSize => new Size(360, 640);
-        public override double ScalingFactor => 3;
+        static Android.Util.DisplayMetrics Display => Android.App.Application.Context.Resources.DisplayMetrics;
+        public override Size PixelScreenSize => new Size(Display.WidthPixels, Display.HeightPixels);
+        public override Size ScaledScreenSize => new Size(Display.WidthPixels / Display.Density, Display.HeightPixels / Display.Density);
+        public override double ScalingFactor => Display.Density;
     }
 
     /// <summary>The Device.Styles label styles, with Android's text sizes.</summary>
