@@ -1254,8 +1254,8 @@ namespace Cards
                   ruleDate1.Date,
                   ruleDate2.Date,
                   out requestCreateId, out vNotSms,
-                  sprNewRuleCountry_Id.Text,
-                  sprNewRuleCurrency_Id.Text
+                  sprNewRuleType_Id.Text == "RuleType_Country" ? sprNewRuleCountry_Id.Text : "",
+                  sprNewRuleType_Id.Text == "RuleType_Currency" ? sprNewRuleCurrency_Id.Text : ""
                   );
             // DONE
             if (requestCreateId != "")
