@@ -362,14 +362,15 @@ namespace Cards
                 smsinfoItemToDelete = null;
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    // Runs on the UI thread after DoLoad has already cleared the same fields.
-                    // Clearing here keeps the state empty either way.
+                    // Runs on the UI thread before the reload below shows its results.
+                    // Clearing here keeps the state empty.
                     requestDeleteId = "";
+                    smsinfoItemSelected = null;
                     App.successtext = LocalesClass.GetMessage("MsgOperationSuccessful");
                     Internal_DoRefreshControls();
                     DoChangeUI(c_ChangeUI_CurrentInform);
-                    DoLoad();
                 });
+                DoLoad_Current();
             }
         }
         public void DoCreateNewSmsinfo()
@@ -411,11 +412,12 @@ namespace Cards
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     requestCreateId = "";
+                    smsinfoItemSelected = null;
                     App.successtext = LocalesClass.GetMessage("MsgOperationSuccessful")+"\n\n"+ LocalesClass.GetMessage("Warning_SmsinfoCreate"); 
                     Internal_DoRefreshControls();
                     DoChangeUI(c_ChangeUI_CurrentInform);
-                    DoLoad();
                 });
+                DoLoad_Current();
             }
         }
 
