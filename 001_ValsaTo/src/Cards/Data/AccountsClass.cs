@@ -54,7 +54,7 @@ namespace Cards.Data
             }
             // May hit the server if the cache is stale, and it searches whichever set (open or
             // closed) was loaded last.
-            Load();
+            Load(false, _closedAccounts);
             foreach (AccountItemClass acc in this) {
                 if (acc.number == accountNumber) {
                     return acc;
