@@ -41,6 +41,7 @@ namespace Cards.Data
         /// </summary>
         private int _ageActualHours = 20;    // Актуальность кэша валют в часах
         private DateTime _lastLoaded = DateTime.MinValue;
+        private DateTime _ratesLoadedAt = DateTime.MinValue;
 
         // Парсинг полученной строки
         public void Parse(string jsonstr)
@@ -187,8 +188,8 @@ namespace Cards.Data
         // Запросить классификатор
         public void Load(bool reload = false)
         {
-            // The three loaders share one cache. A fresh list from any of them makes the others
-            // return early even if it holds a different format.
+            // The three loaders share one cache. A fresh list from any of them makes Load and
+            // LoadAllCurrencyAll return early even if it holds a different format.
             if (!reload && isActual)
             {
                 // Можно получить из кэша
@@ -221,7 +222,7 @@ namespace Cards.Data
         // Запросить курсы валют
         public void LoadAllCurrency(bool reload = false)
         {
-            if (!reload && isActual)
+            if (!reload && isActual && _ratesLoadedAt == _lastLoaded)
             {
                 // Можно получить из кэша
                 return;
@@ -244,6 +245,7 @@ namespace Cards.Data
             {
                 // Фиксируем время загрузки списка
                 _lastLoaded = DateTime.Now;
+                _ratesLoadedAt = _lastLoaded;
             }
         }
 
