@@ -38,7 +38,7 @@ namespace Cards.Data
         public static string cOpType_UNBLOCKCARD = "3";
         public static string cOpType_NEWACCOUNT = "4";
         public static string cOpType_RENEWCARD = "5";
-        public static string cOpType_CLOSECARD = "5";
+        public static string cOpType_CLOSECARD = "6";
         public static string cOpType_GUARANTDEPOSIT = "7";
         public static string cOpType_GUARANTACCOUNT = "8";
         public static string cOpType_GUARANTSAFE = "9";
