@@ -161,7 +161,10 @@ namespace Cards.Data
 
             CardRuleClass crd = this[index];
 
-            crd.Mark();
+            if (marked)
+                crd.Mark();
+            else
+                crd.Unmark();
         }
 
 
