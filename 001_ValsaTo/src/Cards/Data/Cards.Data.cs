@@ -45,7 +45,7 @@ namespace Cards.Data
                 // depends on the first.
                 if (contactsCollect != null || contactsCollectAndroid != null)
                 {
-                    if (contactsCollect.Count > 0 || contactsCollectAndroid.Count > 0)
+                    if ((contactsCollect != null && contactsCollect.Count > 0) || (contactsCollectAndroid != null && contactsCollectAndroid.Count > 0))
                     {
                         return ageLoadedMinutes <= _ageActualMinutes;
                     }
