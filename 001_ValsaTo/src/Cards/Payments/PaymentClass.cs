@@ -1066,8 +1066,8 @@ namespace Cards.Payments
         ValsaTo.App.RootPg.SetWaitPageError(_internalLastError);
         return;
       }
-      // Approvement search key:
-      _otp = DateTime.Now.ToString("HHmmss");
+      // Approvement key stays empty until the OTP is confirmed:
+      _otp = "";
       // An empty session moves the getters out of the "in the basket" branch and into the approval
       // branches.
       _session = ""; // For more safety only
