@@ -1067,7 +1067,7 @@ namespace Cards.Payments
 
             // The entered code is read first and then cleared on the main thread, so a rejected or
             // used code never stays in the field.
-            string vOtp = edtOtpCode.Text;
+            string vOtp = edtOtpCode.Text ?? "";
             Device.BeginInvokeOnMainThread(() =>
             {
                 edtOtpCode.Text = "";
@@ -1178,7 +1178,7 @@ namespace Cards.Payments
         {
             if (this_payment == null) { return; }
 
-            string vOtp = edtOtpCode.Text;
+            string vOtp = edtOtpCode.Text ?? "";
             Device.BeginInvokeOnMainThread(() =>
             {
                 edtOtpCode.Text = "";
