@@ -311,6 +311,9 @@ namespace DalroNo
         Label Label0;
         Label Label1;
         Label Label2;
+        Label LabelText0;
+        Label LabelText1;
+        Label LabelText2;
 
         /// <summary>
         /// Called every time the selection is set, including once from the constructor.
@@ -370,7 +373,7 @@ namespace DalroNo
                         // draws on top and receives the tap.
                         StGridListButtons.Children.Add(CreatorClass.CreatorLabel(new Label { Text = "\uF111" }, "VFE,HFE,VTC,HTC", "CentralPanel_Icon", "80", "FA.Light.LabelStyle", null, null, "*" + i.ToString(), null, null), i * 2 + 1, 0);
                         StGridListButtons.Children.Add(Label0, i * 2 + 1, 0);
-                        StGridListButtons.Children.Add(CreatorClass.CreatorLabel(new Label { Margin = new Thickness(10, 0, 0, 0) }, "VFE,HFE,VTC,HTS,FB", "CentralPanel_Text", "50", null, null, LabelN, null, null, null), i * 2 + 2, 0);
+                        StGridListButtons.Children.Add(LabelText0 = CreatorClass.CreatorLabel(new Label { Margin = new Thickness(10, 0, 0, 0) }, "VFE,HFE,VTC,HTS,FB", "CentralPanel_Text", "50", null, null, LabelN, null, null, null), i * 2 + 2, 0);
                         break;
                     case 1:
                         // Second choice: i is 1, so i*2+2 puts the icon in column 4 and its text
@@ -378,13 +381,13 @@ namespace DalroNo
                         Label1 = CreatorClass.CreatorLabel(new Label { Text = "\uF111" }, "VFE,HFE,VTC,HTC", null, "50", "FA.Solid.LabelStyle", null, null, "*" + i.ToString(), new EventHandler(OnItemSelected), null);
                         StGridListButtons.Children.Add(CreatorClass.CreatorLabel(new Label { Text = "\uF111" }, "VFE,HFE,VTC,HTC", "CentralPanel_Icon", "80", "FA.Light.LabelStyle", null, null, "*" + i.ToString(), null, null), i * 2 + 2, 0);
                         StGridListButtons.Children.Add(Label1, i * 2 + 2, 0);
-                        StGridListButtons.Children.Add(CreatorClass.CreatorLabel(new Label { Margin = new Thickness(10, 0, 0, 0) }, "VFE,HFE,VTC,HTS,FB", "CentralPanel_Text", "50", null, null, LabelN, null, null, null), i * 2 + 3, 0);
+                        StGridListButtons.Children.Add(LabelText1 = CreatorClass.CreatorLabel(new Label { Margin = new Thickness(10, 0, 0, 0) }, "VFE,HFE,VTC,HTS,FB", "CentralPanel_Text", "50", null, null, LabelN, null, null, null), i * 2 + 3, 0);
                         break;
                     case 2:
                         Label2 = CreatorClass.CreatorLabel(new Label { Text = "\uF111" }, "VFE,HFE,VTC,HTC", null, "50", "FA.Solid.LabelStyle", null, null, "*" + i.ToString(), new EventHandler(OnItemSelected), null);
-                        StGridListButtons.Children.Add(CreatorClass.CreatorLabel(new Label { Text = "\uF111" }, "VFE,HFE,VTC,HTC", "CentralPanel_Icon", "80", "FA.Light.LabelStyle", null, null, "*" + i.ToString(), null, null), i * 2 + 4, 0);
-                        StGridListButtons.Children.Add(Label2, i * 2 + 4, 0);
-                        StGridListButtons.Children.Add(CreatorClass.CreatorLabel(new Label { Margin = new Thickness(10, 0, 0, 0) }, "VFE,HFE,VTC,HTS,FB", "CentralPanel_Text", "50", null, null, LabelN, null, null, null), i * 2 + 5, 0);
+                        StGridListButtons.Children.Add(CreatorClass.CreatorLabel(new Label { Text = "\uF111" }, "VFE,HFE,VTC,HTC", "CentralPanel_Icon", "80", "FA.Light.LabelStyle", null, null, "*" + i.ToString(), null, null), i * 2 + 3, 0);
+                        StGridListButtons.Children.Add(Label2, i * 2 + 3, 0);
+                        StGridListButtons.Children.Add(LabelText2 = CreatorClass.CreatorLabel(new Label { Margin = new Thickness(10, 0, 0, 0) }, "VFE,HFE,VTC,HTS,FB", "CentralPanel_Text", "50", null, null, LabelN, null, null, null), i * 2 + 4, 0);
                         break;
                 }
                 i = i + 1;
@@ -423,7 +426,7 @@ namespace DalroNo
                     {
                         // All newlines and spaces are removed, including inner ones, not just at
                         // the ends.
-                        butText = Label0.Text.Replace("\n", "").Replace("\r", "").Replace(" ", "").Trim();
+                        butText = LabelText0.Text.Replace("\n", "").Replace("\r", "").Replace(" ", "").Trim();
                     }
                     catch
                     {
@@ -433,7 +436,7 @@ namespace DalroNo
                 case 1:
                     try
                     {
-                        butText = Label1.Text.Replace("\n", "").Replace("\r", "").Replace(" ", "").Trim();
+                        butText = LabelText1.Text.Replace("\n", "").Replace("\r", "").Replace(" ", "").Trim();
                     }
                     catch
                     {
@@ -443,7 +446,7 @@ namespace DalroNo
                 case 2:
                     try
                     {
-                        butText = Label2.Text.Replace("\n", "").Replace("\r", "").Replace(" ", "").Trim();
+                        butText = LabelText2.Text.Replace("\n", "").Replace("\r", "").Replace(" ", "").Trim();
                     }
                     catch
                     {
