@@ -557,14 +557,15 @@ namespace DalroNo
         {
             get
             {
-                // amountpay must be at least two characters long. A shorter string makes Substring
-                // throw ArgumentOutOfRangeException, and null throws NullReferenceException. The
+                // A string shorter than two characters goes whole into the bold span, and null
+                // throws NullReferenceException. The
                 // last two characters go in a bold span at the scaled "36" size. For example, "1
-                // 234,56" becomes "1 234," followed by a bold "56". With exactly two characters
+                // 234,56" becomes "1 234," followed by a bold "56". With two characters or fewer
                 // the first span is empty.
+                int n = Math.Min(2, amountpay.Length);
                 FormattedString fs = new FormattedString { Spans = {
-                new Span { Text = amountpay.Substring(0, amountpay.Length-2) },
-                new Span { Text = amountpay.Substring(amountpay.Length-2, 2), FontSize = PrgConstants.GetRealHeightSize("36"), FontAttributes=FontAttributes.Bold } } };
+                new Span { Text = amountpay.Substring(0, amountpay.Length-n) },
+                new Span { Text = amountpay.Substring(amountpay.Length-n, n), FontSize = PrgConstants.GetRealHeightSize("36"), FontAttributes=FontAttributes.Bold } } };
                 return fs;
             }
         }
@@ -572,11 +573,12 @@ namespace DalroNo
         {
             get
             {
-                // Follows the same rules as formatamount, applied to amountpayfee: at least two
-                // characters, and the last two are bold.
+                // Follows the same rules as formatamount, applied to amountpayfee: the last two
+                // characters, or the whole shorter string, are bold.
+                int n = Math.Min(2, amountpayfee.Length);
                 FormattedString fs = new FormattedString { Spans = {
-                new Span { Text = amountpayfee.Substring(0, amountpayfee.Length-2) },
-                new Span { Text = amountpayfee.Substring(amountpayfee.Length-2, 2), FontSize = PrgConstants.GetRealHeightSize("36"), FontAttributes=FontAttributes.Bold } } };
+                new Span { Text = amountpayfee.Substring(0, amountpayfee.Length-n) },
+                new Span { Text = amountpayfee.Substring(amountpayfee.Length-n, n), FontSize = PrgConstants.GetRealHeightSize("36"), FontAttributes=FontAttributes.Bold } } };
                 return fs;
             }
         }
