@@ -6,7 +6,7 @@ using Xamarin.Forms;
 
 namespace DalroNo
 {
-    public class PaymentSelectItemClass
+    public class PaymentSelectItemClass : INotifyPropertyChanged
     {
         public int _currnumber { set; get; } = -1;
         public int _notnumber { set; get; } = -1;
