@@ -442,9 +442,8 @@ namespace DalroNo
                         string cuFormContext_base64 = (string)OperJs["formcontent"];
                         // formcontent is base64 of Windows-1251 text. GetEncoding("Windows-1251")
                         // on .NET Core-style runtimes needs the code-pages provider registered, or
-                        // it throws. A null formcontent passes this check and would throw in
-                        // FromBase64String.
-                        if (cuFormContext_base64 != "")
+                        // it throws. A null formcontent is skipped, like an empty one.
+                        if (!string.IsNullOrEmpty(cuFormContext_base64))
                         {
                             byte[] data = System.Convert.FromBase64String(cuFormContext_base64);
                             cuFormContext_base64 = System.Text.Encoding.GetEncoding("Windows-1251").GetString(data);
@@ -599,9 +598,9 @@ namespace DalroNo
             string cuCommand = "addImageDocument";
             if (vInfoClientId != "") { cuCommand = "addImageInfoDocument"; }
 
-            // Each qualifying item is sent as its own POST. The outputs are reset per item, so
-            // after the loop they reflect only the last item sent; earlier failures are
-            // overwritten.
+            // Each qualifying item is sent as its own POST. The outputs are reset per item, and
+            // sending stops at the first item that does not return "OK", so its failure is
+            // what the caller receives.
             for (int i = 0; i < imagePhotoItemCollection.Count; i++)
             {
                 // An item is sent if it has captured content or is a form (typedoc other than
@@ -687,6 +686,7 @@ namespace DalroNo
                         OperInfo = null;
                     }
                     else { vInternalError = LocalesClass.GetMessage("NoConnection"); }
+                    if (vResult != "OK") { break; }
                 }
             }
         }
