@@ -300,10 +300,10 @@ namespace DalroNo
         {
             var tapGestureRecognizer = new TapGestureRecognizer();
             tapGestureRecognizer.NumberOfTapsRequired = 1;
-            // Unlike setGesturyToLabel, a non-null tappedCommon is not attached here; it only
-            // stops ev from being attached, so the overlay grid then gets a recognizer with no
-            // Tapped handler.
-            if (tappedCommon == null)
+            // As in setGesturyToLabel, a non-null tappedCommon replaces ev as the Tapped handler.
+            if (tappedCommon != null)
+                tapGestureRecognizer.Tapped += tappedCommon;
+            else
                 tapGestureRecognizer.Tapped += ev;
             if (commonParam != null)
             {
