@@ -70,7 +70,7 @@ namespace ValsaTo
             this.Content = StackLayoutMain;
 
             //Refresh
-            refreshlstRequest.Command = new Command(() =>
+            refreshlstRequest.Command = new Command(async () =>
             {
                 // The list is hidden and the refresh spinner set for the duration of the reload;
                 // both are restored at the end of this handler.
@@ -83,7 +83,7 @@ namespace ValsaTo
                     // platforms this handler only toggles visibility and the spinner, with no
                     // reload.
                     lstRequest.ItemsSource = null;
-                    DoRequestLoad();
+                    await System.Threading.Tasks.Task.Run(() => DoRequestLoad());
                 }
                 lstRequest.IsVisible = true;
                 refreshlstRequest.IsRefreshing = false;
