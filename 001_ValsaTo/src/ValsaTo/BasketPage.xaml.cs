@@ -209,7 +209,7 @@ CreatorClass.CreatorLabel(new Label { }, "HSE,FB",
                                              new StackLayout{HeightRequest=10}
             } },
             "List_Background", "HFE,VFE", 0, 0),
-            SlBottomButton  } }, "VFE", null, null, null)
+            } }, "VFE", null, null, null)
             };
 
             this.StackLayoutPaymentDetail = CreatorClass.CreatorStack(new StackLayout { Spacing=0,
@@ -240,7 +240,7 @@ CreatorClass.CreatorLabel(new Label { }, "HSE,FB",
             StGrMain.Children.Add(lblCountPayment, 0, 2);
             StGrMain.Children.Add(StackLayoutBasket, 0, 3);
             // The list covers grid rows 3 and 4 (60* and 4*). The detail panel then covers rows 1
-            // to 6, and the popup layers cover all 7 rows, so these later children are drawn above
+            // to 5, and the popup layers cover all 7 rows, so these later children are drawn above
             // the earlier ones.
             Grid.SetRowSpan(StackLayoutBasket, 2);
 
@@ -251,7 +251,7 @@ CreatorClass.CreatorLabel(new Label { }, "HSE,FB",
             StGrMain.Children.Add(SlBottomButton, 0, 6);//StandartButtonBottom
 
             StGrMain.Children.Add(StackLayoutPaymentDetail, 0, 1);
-            Grid.SetRowSpan(StackLayoutPaymentDetail, 6);
+            Grid.SetRowSpan(StackLayoutPaymentDetail, 5);
 
             // The shadow is added before the popup so the popup is drawn on top of it. Both are
             // added last so they cover every other child.
@@ -415,8 +415,7 @@ CreatorClass.CreatorLabel(new Label { }, "HSE,FB",
             selectedRec = 0;
             for (int i = 0; i < count; i++)
             {
-                pcurritem = basketItemCollection[i];
-                if (pcurritem.isOn) selectedRec++;
+                if (basketItemCollection[i].isOn) selectedRec++;
             }
             if (this.selectedRec == 0)
             {
@@ -472,8 +471,7 @@ CreatorClass.CreatorLabel(new Label { }, "HSE,FB",
             selectedRec = 0;
             for (int i = 0; i < count; i++)
             {
-                pcurritem = basketItemCollection[i];
-                if (pcurritem.isOn) selectedRec++;
+                if (basketItemCollection[i].isOn) selectedRec++;
             }
             if (this.selectedRec == 0)
             {
@@ -524,6 +522,7 @@ CreatorClass.CreatorLabel(new Label { }, "HSE,FB",
             }
             catch { }
 
+            lstBasket.ItemsSource = basketItemCollection;
             this.isActive = false;
             lstBasket.IsRefreshing = false;
             await App.RootPg.ReturnToLoginPage();
