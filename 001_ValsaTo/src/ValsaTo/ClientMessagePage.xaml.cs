@@ -315,6 +315,9 @@ namespace ValsaTo
             // Runs after every refresh, successful or not, so a result that requires a new login
             // is acted on here.
             await App.RootPg.ReturnToLoginPage();
+            // The busy flag is released now, so an unread message found by the reload can open.
+            if (App.RootPg.isFoundMessages())
+                SetNewMessage();
         }
 
         public void OnContactCenterClicked(object sender, EventArgs e)
