@@ -870,8 +870,14 @@ namespace ValsaTo
             switch (vTypeRequestClose)
             {
                 case "1":
-                    // Route "1" reads pitemsourcereturn without a null check. It is set only when
-                    // PrepareDataToClose found a matching source or the customer picked one.
+                    // Route "1" needs pitemsourcereturn. It is set only when PrepareDataToClose
+                    // found a matching source or the customer picked one.
+                    if (pitemsourcereturn == null)
+                    {
+                        App.RootPg.showAppMessage2(1, LocalesClass.GetMessage("InputSourceNot"), LocalesClass.GetMessage("ERROR"), LocalesClass.GetMessage("OK"), "", null, SlPopupPage, SlPopupShadowPage);
+                        isActive = false;
+                        return;
+                    }
                     vRecType = pitemsourcereturn.typesource;
                     vRecId = pitemsourcereturn.idsource;
                     break;
