@@ -1069,6 +1069,7 @@ namespace ValsaTo
       // Hides both confirmation button panels so that only the schedule save panel stays in row 4.
       CentralApproveCard.IsVisible   = false;
       stSavePanel.IsVisible = false;
+      stNextSchedulePanel.IsVisible = false;
       
       stSaveSchedulePanel.IsVisible = true;
       slTypeSchedule.IsVisible = true;
