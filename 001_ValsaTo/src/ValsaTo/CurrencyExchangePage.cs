@@ -1211,7 +1211,8 @@ namespace ValsaTo
                         {
                             slAmountCurr.BindingContext = pitemrec;
                             slAmountCurrAlt.BindingContext = pitemsource;
-                            vAmountCurrency = pitemsource.currency;
+                            if (pitemsource != null)
+                                vAmountCurrency = pitemsource.currency;
                         }
                         break;
                     }
@@ -1221,7 +1222,8 @@ namespace ValsaTo
                         {
                             slAmountCurr.BindingContext = pitemsource;
                             slAmountCurrAlt.BindingContext = pitemrec;
-                            vAmountCurrency = pitemrec.currency;
+                            if (pitemrec != null)
+                                vAmountCurrency = pitemrec.currency;
                         }
                         break;
                     }
