@@ -73,6 +73,7 @@ namespace ValsaTo
 		{
 			lblElementPrompt.Text = StrUtilsClass.ClearHtmlTags(ElementPrompt);
 			labelText.HorizontalTextAlignment = TextAlignment.Start;
+			labelText.IsVisible = true;
 			// ElementStyle is parsed before the breaker is applied, because SetParamValue may set
 			// StyleBreaker from a "breaker=" token.
 			SetParamValue();
@@ -83,7 +84,7 @@ namespace ValsaTo
 			}
 			labelText.Text = vAdvValue;
 			lblElementPrompt.IsVisible = lblElementPrompt.Text != null && lblElementPrompt.Text != "";
-			labelText.IsVisible = labelText.Text != null && labelText.Text != "";
+			labelText.IsVisible = labelText.IsVisible && labelText.Text != null && labelText.Text != "";
 		}
 
 		public void SetParamValue()
