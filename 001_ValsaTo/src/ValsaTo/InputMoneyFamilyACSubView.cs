@@ -206,7 +206,7 @@ namespace ValsaTo
             {
                 // Converts to kopecks and truncates. Example: tariff 1.68 with a total delta of 25
                 // gives 100 × 1.68 × 25 = 4200, which is 42.00. An overflowing result falls to 0.
-                sumVal = System.Convert.ToInt64(System.Math.Truncate(100 * vTariffUah_PriceForUnit * sumDelta));
+                sumVal = System.Convert.ToInt64(System.Math.Truncate(100m * (decimal)vTariffUah_PriceForUnit * sumDelta));
             }
             catch { sumVal = 0; };
 
