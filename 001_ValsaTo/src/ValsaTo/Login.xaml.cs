@@ -1886,7 +1886,7 @@ namespace ValsaTo
         {
             DalroNo.CurrencyClass.CurrencyOnlineStart(currencyItemCollection);
         }
-        public async void DoBasketCountVerify()
+        public void DoBasketCountVerify()
         {
             oResult = ("");
             string vCountContract = ("");
@@ -1895,10 +1895,10 @@ namespace ValsaTo
             string vticket = "";
             if (!App.RootPg.isDemoClient())
             {
-                await DalroNo.CommUtilsClass.SkLoadCredentialTicket();
+                Task.Run(() => DalroNo.CommUtilsClass.SkLoadCredentialTicket()).GetAwaiter().GetResult();
                 vticket = DalroNo.CommUtilsClass.SkGetParamByName("Ticket");
             }
-            await DalroNo.CommUtilsClass.SkLoadCredentialTimeValue();
+            Task.Run(() => DalroNo.CommUtilsClass.SkLoadCredentialTimeValue()).GetAwaiter().GetResult();
             var vtimevalue  = DalroNo.CommUtilsClass.SkGetParamByName("TimeValue");
             DalroNo.ConfigClass.ticket = vticket;
             DalroNo.ConfigClass.timeValue = vtimevalue; 
