@@ -187,6 +187,8 @@ namespace ValsaTo
 
             StGrMain.Children.Add(StackLayoutOperDebt, 0, 4);
 
+            StGrMain.Children.Add(slTimeExec, 0, 5);
+
             StGrMain.Children.Add(SlBottomButton, 0, 7);
             
             // The shadow and popup layers span all 8 rows and are added last, so they draw above
