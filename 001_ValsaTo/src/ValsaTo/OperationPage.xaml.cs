@@ -1142,7 +1142,7 @@ namespace ValsaTo
             }
             // StrToMoneyIntStr turns the shown amount into an integer string. Both "" and "0" are
             // rejected before anything is sent.
-            vAmount = CommUtilsClass.StrToMoneyIntStr(entAmount.Text.ToString());
+            vAmount = CommUtilsClass.StrToMoneyIntStr((entAmount.Text ?? entAmount.FormattedText?.ToString() ?? "").ToString());
             if ((vAmount == "") | (vAmount == "0"))
             {
                 App.RootPg.showAppMessage2(1, LocalesClass.GetMessage("PaymentAmountInput"), LocalesClass.GetMessage("ERROR"), LocalesClass.GetMessage("OK"), "", null, SlPopupPage, SlPopupShadowPage);
@@ -1408,8 +1408,8 @@ namespace ValsaTo
 
         /// <summary>
         /// Dates are sent as day.month.year, for example 05.03.2024. The quoted dots keep the
-        /// separator literal whatever the culture. A chosen account or card overwrites only its own
-        /// field; the other keeps its earlier value.
+        /// separator literal whatever the culture. A chosen account or card sets its own field and
+        /// clears the other.
         /// </summary>
         public void DoArchiveOperation()
         {
@@ -1424,10 +1424,12 @@ namespace ValsaTo
                 if (pcurrsourceitem.typesource == "account")
                 {
                     vAccount = pcurrsourceitem.numbersource;
+                    vCard = "";
                 }
                 else
                 {
                     vCard = pcurrsourceitem.numbersource;
+                    vAccount = "";
                 }
             }
 
