@@ -341,6 +341,8 @@ namespace ValsaTo
         /// </summary>
         private void OnPanUpdated(object sender, PanUpdatedEventArgs e)
         {
+            if (isActive)
+                return;
             // Set for the whole gesture so that selection handlers ignore a row that changes while
             // the finger is panning.
             isActive = true;
