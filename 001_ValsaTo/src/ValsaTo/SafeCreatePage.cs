@@ -412,6 +412,13 @@ namespace ValsaTo
 
           isActive = true;
 
+          if (pitemsource == null)
+          {
+            App.RootPg.showAppMessage2(1, LocalesClass.GetMessage("InputSourceNot"), LocalesClass.GetMessage("ERROR"), LocalesClass.GetMessage("OK"), "", null, SlPopupPage, SlPopupShadowPage);
+            isActive = false;
+            return;
+          }
+
           ShowStaticWaitPage();
           await Task.Delay(300);
           GC.Collect();
