@@ -766,9 +766,14 @@ namespace ValsaTo
 
             await App.RootPg.showWaitAsync2(pCallWaitThreadStart, pageWGuarant.DoGuarantOk, null, SlPopupPage, SlPopupShadowPage);
 
-            await App.RootPg.ReturnToLoginPage();
-
-            await Navigation.PushAsync(pageWGuarant);
+            if (App.errortext != "")
+            {
+                await App.RootPg.ReturnToLoginPage();
+            }
+            else
+            {
+                await Navigation.PushAsync(pageWGuarant);
+            }
 
             isActive = false;
         }
