@@ -301,6 +301,12 @@ namespace ValsaTo
             slRadioPayForOverdraft.IsVisible = false;
         }
 
+        private void readControlData()
+        {
+            if (!int.TryParse(slRadioTypeFirstPay.colIndex.ToString(), out vExecschedulenow)) { vExecschedulenow = 0; }
+            if (!int.TryParse(slRadioPayForOverdraft.GetSwitchData().ToString(), out vExecschedulecredit)) { vExecschedulecredit = 0; }
+        }
+
         private void drawDataSchdule()
         {
             // An empty schedule code means "nothing chosen yet" and is turned into monthly code
@@ -411,6 +417,7 @@ namespace ValsaTo
                 // matches the defaults in drawDataSchdule.
                 if (vTypeRepeate == "3") { vElementschedule = "7"; vNday = ""; } else { vElementschedule = "4"; vNday = "1"; }
             }
+            readControlData();
             drawDataSchdule();
         }
 
@@ -442,6 +449,7 @@ namespace ValsaTo
                 // chosen again.
                 if (vElementschedule != "9") { vNday = ""; }
             }
+            readControlData();
             drawDataSchdule();
         }
 
@@ -467,6 +475,7 @@ namespace ValsaTo
             // The index points into NdayMonthItemCollection, whose ids run from "1" to "31" at
             // indexes 0 to 30. For example, index 14 gives day "15".
             if (vNday != NdayMonthItemCollection[App.RootPg.DialogModalItemIndex].id) { vNday = NdayMonthItemCollection[App.RootPg.DialogModalItemIndex].id; }
+            readControlData();
             drawDataSchdule();
         }
 
@@ -493,6 +502,7 @@ namespace ValsaTo
             if (App.RootPg.DialogModalItemIndex < 0) return;
             // Week ids "1" to "7" sit at indexes 0 to 6, so index 2 gives day "3".
             if (vNday != NdayWeekItemCollection[App.RootPg.DialogModalItemIndex].id) { vNday = NdayWeekItemCollection[App.RootPg.DialogModalItemIndex].id; }
+            readControlData();
             drawDataSchdule();
         }
 
