@@ -404,10 +404,12 @@ namespace ValsaTo
 			isActive = true;
 
 			// Detaching the source while DoSprav fills spravItemCollection keeps the list from
-			// reacting to each change during the load. DoSpravOk attaches it again.
+			// reacting to each change during the load. It is attached again once the load ends.
 			lstSprav.ItemsSource = null;
 
 			await App.RootPg.showWaitAsync2(DoSprav, DoSpravOk, null, SlPopupPage, SlPopupShadowPage);
+
+			lstSprav.ItemsSource = spravItemCollection;
 
 			isActive = false;
 
