@@ -859,6 +859,9 @@ namespace ValsaTo
         /// </summary>
         private void Handle_ItemCurrencySelected(object sender, SelectedItemChangedEventArgs e)
         {
+            if (e.SelectedItem == null){
+                return;
+            }
             ((ListView)sender).SelectedItem = null;
             if (currencyItemCollection.Count==0){
                 return;
