@@ -81,7 +81,7 @@ namespace ValsaTo.Droid
             }
             // Every notification uses the same request code and the OneShot flag, so the pending
             // intent can be used only once.
-            var pendingIntent = PendingIntent.GetActivity(this, MainActivity.NOTIFICATION_ID, intent, PendingIntentFlags.OneShot);
+            var pendingIntent = PendingIntent.GetActivity(this, MainActivity.NOTIFICATION_ID, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent);
 
             var notificationBuilder = new NotificationCompat.Builder(this, MainActivity.CHANNEL_ID)
                                       .SetSmallIcon(Resource.Drawable.icon_foreground)
@@ -118,7 +118,7 @@ namespace ValsaTo.Droid
 
                 // The first child is taken as the message text and is styled only when it is a
                 // TextView.
-                if (view.ChildCount > 0)
+                if (view != null && view.ChildCount > 0)
                 {
                     if (view.GetChildAt(0) is TextView messageTextView)
                     {
@@ -128,9 +128,12 @@ namespace ValsaTo.Droid
                     }
                 }
 
-                var colorFilter = new PorterDuffColorFilter(Color.AntiqueWhite, PorterDuff.Mode.Multiply);
-                toast.View.Background.SetColorFilter(colorFilter);
-                toast.View.SetBackgroundColor(Color.AntiqueWhite);
+                if (view != null)
+                {
+                    var colorFilter = new PorterDuffColorFilter(Color.AntiqueWhite, PorterDuff.Mode.Multiply);
+                    toast.View.Background.SetColorFilter(colorFilter);
+                    toast.View.SetBackgroundColor(Color.AntiqueWhite);
+                }
                 toast.Show();
             });
             q.Post(qq);

@@ -46,7 +46,8 @@ namespace Android.App
 
     public enum PendingIntentFlags
     {
-        OneShot = 0x40000000
+        OneShot = 0x40000000,
+        UpdateCurrent = 0x08000000
     }
 
     public sealed class PendingIntent
