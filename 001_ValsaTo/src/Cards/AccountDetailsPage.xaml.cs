@@ -724,6 +724,8 @@ namespace Cards
 
         private void OnSwipeRightToLeft(object sender, PanUpdatedEventArgs e)
         {
+            if (isActive)
+                return;
             isActive = true;
 
             if (e.StatusType == GestureStatus.Started)

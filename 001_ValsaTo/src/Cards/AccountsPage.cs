@@ -517,6 +517,8 @@ namespace Cards
         /// </summary>
         private void OnSwipeRightToLeft(object sender, PanUpdatedEventArgs e)
         {
+            if (isActive)
+                return;
             isActive = true;
             if (e.StatusType == GestureStatus.Started)
             {

@@ -346,8 +346,8 @@ namespace Cards
         // Реакция на свайп вправо-влево
         private void OnSwipeRightToLeft(System.Object sender, PanUpdatedEventArgs e)
         {
-            // The swipe handler sets and clears isActive itself without checking it first, so a
-            // swipe can reset the flag while another action is still running.
+            if (isActive)
+                return;
             isActive = true;
             switch (e.StatusType)
             {

@@ -1715,7 +1715,8 @@ namespace Cards
         private void OnSwipeRightToLeft(object sender, Xamarin.Forms.PanUpdatedEventArgs e)
         {
 
-            // This handler sets isActive with no guard check and clears it on every update.
+            if (isActive)
+                return;
             isActive = true;
             // touch gesture course:
             // 1) Started (when user first pressed)

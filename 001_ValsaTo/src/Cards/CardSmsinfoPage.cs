@@ -708,8 +708,8 @@ namespace Cards
         double finalX = 0;
         private void OnSwipeRightToLeft(object sender, PanUpdatedEventArgs e)
         {
-            // Overrides isActive without checking it, and sets it back to false on exit even if
-            // another handler still holds it.
+            if (isActive)
+                return;
             isActive = true;
             if (e.StatusType == GestureStatus.Started)
             {

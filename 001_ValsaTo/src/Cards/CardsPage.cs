@@ -625,6 +625,8 @@ namespace Cards {
         /// first sample of 40 and a last of -60 opens it, while 40 then 90 does not.
         /// </summary>
         private void OnSwipeRightToLeft(object sender, PanUpdatedEventArgs e) {
+            if (isActive)
+                return;
             isActive = true;
 
             switch (e.StatusType) {

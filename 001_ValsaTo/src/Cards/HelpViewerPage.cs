@@ -710,6 +710,8 @@ namespace Cards
             // The swipe opens the menu only while the top panel shows its menu button.
             if (!StSlNavigatePanel.IsMenuVisible()) { return; }
 
+            if (isActive)
+                return;
             isActive = true;
             switch (e.StatusType)
             {

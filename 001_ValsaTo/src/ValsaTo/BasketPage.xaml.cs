@@ -535,6 +535,8 @@ CreatorClass.CreatorLabel(new Label { }, "HSE,FB",
             // The pan handler sets isActive for the length of each pan event. Handle_ItemSelected
             // ignores selections while the flag is set, so a selection raised during a swipe does
             // not toggle a row.
+            if (this.isActive)
+                return;
             this.isActive = true;
 
             // Handle the pan

@@ -431,6 +431,8 @@ namespace ValsaTo
 		// запоминаем в переменные number, если пришёл флаг GestureStatus.Started
 		void OnPanUpdated(object sender, PanUpdatedEventArgs e)
 		{
+            if (isActive)
+                return;
             isActive = true;
 
 			if (e.StatusType == GestureStatus.Started)

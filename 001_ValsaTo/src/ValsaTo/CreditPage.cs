@@ -443,6 +443,8 @@ namespace ValsaTo
         /// </summary>
         private void OnPanUpdated(object sender, PanUpdatedEventArgs e)
         {
+            if (isActive)
+                return;
             isActive = true;
             switch (e.StatusType)
             {

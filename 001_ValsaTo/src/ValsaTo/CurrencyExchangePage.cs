@@ -984,6 +984,8 @@ namespace ValsaTo
         /// </summary>
         void OnPanUpdated(object sender, PanUpdatedEventArgs e)
         {
+            if (isActive)
+                return;
             isActive = true;
             if (e.StatusType == GestureStatus.Started)
             {

@@ -576,6 +576,8 @@ namespace ValsaTo
         /// </summary>
         private void OnPanUpdated(object sender, PanUpdatedEventArgs e)
         {
+            if (isActive)
+                return;
             isActive = true;
             if (e.StatusType == GestureStatus.Started)
             {

@@ -909,8 +909,8 @@ namespace ValsaTo
         // Обработка свайпа для вызова меню
         private void OnPanUpdated(object sender, PanUpdatedEventArgs e)
         {
-            // This handler sets and clears isActive without checking it, so it can reset the guard
-            // while another handler is still running.
+            if (isActive)
+                return;
             isActive = true;
             if (e.StatusType == GestureStatus.Started)
             {

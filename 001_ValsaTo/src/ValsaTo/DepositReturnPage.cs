@@ -547,11 +547,12 @@ namespace ValsaTo
 
         /// <summary>
         /// Opens the main menu when a pan ends with the finger having moved back to the left of its
-        /// first recorded point. Unlike the other pan handlers it does not check isActive first, so
-        /// it also clears a flag set by a running button handler.
+        /// first recorded point.
         /// </summary>
         private void OnPanUpdated(object sender, PanUpdatedEventArgs e)                 // Обработчик панели
         {
+            if (isActive)
+                return;
             isActive = true;
 
             if (e.StatusType == GestureStatus.Started)

@@ -535,6 +535,8 @@ namespace ValsaTo
 
             // isActive is held only for the body of this handler, so gestures block other handlers
             // only while one event is being processed.
+            if (isActive)
+                return;
             isActive = true;
 
             if (e.StatusType == GestureStatus.Started)

@@ -422,6 +422,8 @@ namespace ValsaTo
         {
             // The busy flag is raised for the duration of each pan update, so row selection and
             // button handlers that check it are ignored while the update runs.
+            if (isActive)
+                return;
             isActive = true;
             if (e.StatusType == GestureStatus.Started)
             {

@@ -757,6 +757,8 @@ namespace ValsaTo
         {
             // Holding isActive during each pan event blocks taps while that event is handled. It
             // is cleared at the end of every event.
+            if (isActive)
+                return;
             isActive = true;
             if (e.StatusType == GestureStatus.Started)
             {

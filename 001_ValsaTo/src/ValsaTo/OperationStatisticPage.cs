@@ -562,6 +562,8 @@ namespace ValsaTo
 		void OnPanUpdated(object sender, PanUpdatedEventArgs e)
 		{
 
+			if (isActive)
+				return;
 			isActive = true;
 			if (e.StatusType == GestureStatus.Started)
 			{

@@ -677,6 +677,8 @@ namespace ValsaTo
         private void OnPanUpdated(object sender, PanUpdatedEventArgs e)
         {
             // The busy flag is set only for the duration of each pan callback.
+            if (isActive)
+                return;
             isActive = true;
 
             if (e.StatusType == GestureStatus.Started)

@@ -463,6 +463,8 @@ namespace ValsaTo
         {
             // Every pan event holds the guard only while it runs and clears it at the end,
             // whatever the gesture state.
+            if (isActive)
+                return;
             isActive = true;
 
             if (e.StatusType == GestureStatus.Started)

@@ -451,6 +451,8 @@ namespace ValsaTo
         {
             // isActive is held only while each pan update runs. Other handlers are blocked only
             // inside this method.
+            if (this.isActive)
+                return;
             this.isActive = true;
             if (e.StatusType == GestureStatus.Started)
             {

@@ -352,8 +352,8 @@ namespace ValsaTo
 		/// Инициализация происходит при первом движении, свайп влево открывает меню
 		void OnPanUpdated(object sender, PanUpdatedEventArgs e)
 		{
-			// The busy flag is set and cleared on every pan event, so it ends false afterwards.
-			// This is true even if another handler had set it before the pan.
+			if (isActive)
+				return;
 			isActive = true;
 			switch (e.StatusType)
 			{

@@ -255,6 +255,8 @@ namespace ValsaTo
         /// </summary>
         void OnPanUpdated(object sender, PanUpdatedEventArgs e)
         {
+            if (isActive)
+                return;
             isActive = true;
             if (e.StatusType == GestureStatus.Started)
             {

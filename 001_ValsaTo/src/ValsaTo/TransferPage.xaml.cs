@@ -1858,6 +1858,8 @@ namespace  ValsaTo
         /* Пролистывание экрана - Обработчик */
         private void OnPanUpdated(object sender, PanUpdatedEventArgs e)
         {
+            if (isActive)
+                return;
             isActive         = true;
 
             switch (e.StatusType)

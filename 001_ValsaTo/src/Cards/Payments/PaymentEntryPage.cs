@@ -2152,6 +2152,8 @@ namespace Cards.Payments
             // Marks the page busy during the gesture. A pan that starts at TotalX 0 records its
             // first non-zero value as the start, and a completed pan that ends left of its start
             // opens the menu.
+            if (isActive)
+                return;
             isActive = true;
             if (e.StatusType == GestureStatus.Started)
             {
