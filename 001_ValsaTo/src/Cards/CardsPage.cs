@@ -600,6 +600,7 @@ namespace Cards {
             lstDatazone.ItemsSource = null;
             await ValsaTo.App.RootPg.showWaitAsync2(DoLoad, DoLoadOk, null, SlPopupPage, SlPopupShadowPage);
             (sender as ListView).IsRefreshing = false;
+            lstDatazone.ItemsSource = CardsLst;
             isActive = false;
 
             await ValsaTo.App.RootPg.ReturnToLoginPage();

@@ -300,7 +300,7 @@ namespace ValsaTo
             }
             isActive = true;
             // The list is detached while DoMessage refills the shared collection, so the ListView
-            // does not react to each item change mid-load; DoMessageOk attaches it again.
+            // does not react to each item change mid-load; it is attached again once the load ends.
             lstMessage.ItemsSource = null;
             try
             {
@@ -309,6 +309,7 @@ namespace ValsaTo
                 await App.RootPg.showWaitAsync2(() => DoMessage(), () => DoMessageOk(), null, SlPopupPage, SlPopupShadowPage);
             }
             catch { }
+            lstMessage.ItemsSource = messageItemCollection;
             isActive = false;
             lstMessage.IsRefreshing = false;
 

@@ -533,6 +533,7 @@ namespace ValsaTo
             }
             catch { }
 
+            lstCredit.ItemsSource = creditItemCollection;
             isActive = false;
 
             // Resets the spinner only after the load has finished, so the pull indicator stays

@@ -684,6 +684,7 @@ namespace ValsaTo
             lstDeposit.ItemsSource = null;
 
             await App.RootPg.showWaitAsync2((WaitCallbackFunc)DoDeposit, DoDepositOk, null, SlPopupPage, SlPopupShadowPage);
+            lstDeposit.ItemsSource = depositItemCollection;
             isActive = false;
 
             lstDeposit.IsRefreshing = false;

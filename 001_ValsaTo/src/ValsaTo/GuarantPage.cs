@@ -655,6 +655,7 @@ namespace ValsaTo
             lstGuarant.ItemsSource = null;
             await App.RootPg.showWaitAsync2(DoGuarant, DoGuarantOk, null, SlPopupPage, SlPopupShadowPage);
 
+            lstGuarant.ItemsSource = guarantItemCollection;
             isActive = false;
 
             lstGuarant.IsRefreshing = false;

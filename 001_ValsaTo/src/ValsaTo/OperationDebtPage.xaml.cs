@@ -399,13 +399,14 @@ namespace ValsaTo
             }
             isActive = true;
             // The list is detached before loading so the collection can be refilled off the list;
-            // DoOperDebtToOk reattaches it only when the request returns "OK".
+            // it is attached again once the load ends, whatever the result.
             lstBasket.ItemsSource = null;
             try
             {
                 await App.RootPg.showWaitAsync2(DoOperDebtTo, DoOperDebtToOk, null, SlPopupPage, SlPopupShadowPage);
             }
             catch { }
+            lstBasket.ItemsSource = operdebtItemCollection;
             isActive = false;
             lstBasket.IsRefreshing = false;
             // ReturnToLoginPage runs after every refresh, whether the request succeeded or failed;

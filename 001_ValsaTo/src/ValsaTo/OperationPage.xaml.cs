@@ -1045,6 +1045,7 @@ namespace ValsaTo
                 await App.RootPg.showWaitAsync2(this.DoOperation, this.DoOperationOk, null, SlPopupPage, SlPopupShadowPage);
             }
             catch { };
+            lstOperation.ItemsSource = operationItemCollection;
             isActive = false;
             lstOperation.IsRefreshing = false;
             try

@@ -579,6 +579,7 @@ namespace ValsaTo
 
             await App.RootPg.showWaitAsync2(pCallWaitThreadStart, DoSafeOk, null, SlPopupPage, SlPopupShadowPage);
 
+            lstSafe.ItemsSource = safeItemCollection;
             isActive = false;
 
             lstSafe.IsRefreshing = false;

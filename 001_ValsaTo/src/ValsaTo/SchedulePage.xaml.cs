@@ -651,6 +651,7 @@ namespace ValsaTo
             // collection while ScheduleLoad fills it.
             lstOperation.ItemsSource = null;
             await App.RootPg.showWaitAsync2(DoScheduleTo, DoScheduleToOk, null, SlPopupPage, SlPopupShadowPage);
+            lstOperation.ItemsSource = operationItemCollection;
             isActive = false;
             lstOperation.IsRefreshing = false;
 

@@ -233,13 +233,17 @@ namespace ValsaTo
             }
             isActive = true;
             // Detaching the source leaves the list empty while DoStatementTo runs, and
-            // DoStatementToOk reattaches it afterwards.
+            // it is attached again once the load ends.
             lstStatement.ItemsSource = null;
             try
             {
                 await App.RootPg.showWaitAsync2(DoStatementTo, DoStatementToOk, null, SlPopupPage, SlPopupShadowPage);
             }
             catch { }
+            if (vTypeStatement == 0)
+                lstStatement.ItemsSource = depositItemCollection;
+            else
+                lstStatement.ItemsSource = creditItemCollection;
             isActive = false;
             lstStatement.IsRefreshing = false;
             // This runs after every refresh, whether the load succeeded or failed.
