@@ -1144,15 +1144,17 @@ namespace Cards
                     if (vNotSms == "1")
                     {
                         requestDeleteId = "";
+                        ruleItemSelected = null;
 
                         App.successtext = LocalesClass.GetMessage("MsgOperationSuccessful");
 
                         Internal_DoRefreshControls();
 
                         DoChangeUI(c_ChangeUI_CurrentInform);
-                        DoLoad();
                     }
                 });
+                if (vNotSms == "1")
+                    DoLoad_Current();
             }
         }
 
@@ -1267,6 +1269,7 @@ namespace Cards
                     if (vNotSms == "1")
                     {
                         requestCreateId = "";
+                        ruleItemSelected = null;
 
                         App.successtext =
                             LocalesClass.GetMessage("MsgOperationSuccessful") + "\n\n" +
@@ -1275,9 +1278,10 @@ namespace Cards
                         Internal_DoRefreshControls();
 
                         DoChangeUI(c_ChangeUI_CurrentInform);
-                        DoLoad();
                     }
                 });
+                if (vNotSms == "1")
+                    DoLoad_Current();
             }
         }
 
@@ -2029,6 +2033,7 @@ namespace Cards
                     if (requestLimitsId != "")
                     {
                         requestLimitsId = "";
+                        ruleItemSelected = null;
 
                         App.successtext =
                             LocalesClass.GetMessage("MsgOperationSuccessful") + "\n\n" +
@@ -2037,9 +2042,10 @@ namespace Cards
                         Internal_DoRefreshControls();
 
                         DoChangeUI(c_ChangeUI_CurrentInform);
-                        DoLoad();
                     }
                 });
+                if (vNotSms == "1")
+                    DoLoad_Current();
             
         }
 
