@@ -156,7 +156,7 @@ namespace ValsaTo
 
 
             //Обработчик  refresh
-            ICommand refreshCommand= new Command(() =>
+            ICommand refreshCommand= new Command(async () =>
             {
 
 
@@ -176,14 +176,13 @@ namespace ValsaTo
                         // the collection is refilled.
                         lstRequest.ItemsSource = null;
 
-                        DoRequestLoad();
+                        await System.Threading.Tasks.Task.Run(() => DoRequestLoad());
                     }
 
 
                 lstRequest.IsVisible = true;
 
-                // The load runs synchronously inside the command, so the spinner is switched off
-                // as soon as DoRequestLoad returns.
+                // The spinner is switched off once DoRequestLoad has returned.
                 refreshlstRequest.IsRefreshing = false;
 
 
