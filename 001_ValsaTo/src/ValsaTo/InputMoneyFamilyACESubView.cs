@@ -252,7 +252,7 @@ namespace ValsaTo
                    // Amount in kopecks = 100 × price per unit × summed delta, truncated. Example:
                    // price 1.68, delta 125 gives 21000, i.e. 210.00 UAH. The conversion fails on
                    // NaN or overflow, and the amount then falls back to 0.
-                   vAmountInt = Convert.ToInt64(Math.Truncate(100 * vTariffUah_PriceForUnit * vDeltaInt));
+                   vAmountInt = Convert.ToInt64(Math.Truncate(100m * (decimal)vTariffUah_PriceForUnit * vDeltaInt));
                }
                catch
                {
