@@ -915,6 +915,10 @@ namespace ValsaTo
         }
         void Handle_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
+            if (e.SelectedItem == null)
+            {
+                return;
+            }
             ((ListView)sender).SelectedItem = null;
             if (currencyItemCollection.Count == 0)
             {
