@@ -942,8 +942,8 @@ namespace ValsaTo
         }
 
         /// <summary>
-        /// Counts the rows marked with isOn. pcurritem is used as a loop variable and then set to
-        /// null, so the delete that follows runs with no current item.
+        /// Counts the rows marked with isOn. pcurritem is then set to null, so the delete that
+        /// follows runs with no current item.
         /// </summary>
         public void OnButOperationSelectDeleteClicked(object sender, EventArgs e)
         {
@@ -957,8 +957,7 @@ namespace ValsaTo
             selectedRec = 0;
             for (int i = 0; i < cnt; i++)
             {
-                pcurritem = operationItemCollection[i];
-                if (pcurritem.isOn)
+                if (operationItemCollection[i].isOn)
                 {
                     selectedRec++;
                 }
