@@ -148,6 +148,13 @@ namespace ValsaTo.Tests
             using (var run = AppRun.LoggedInWithoutTapGuard())
             {
                 OpenAccounts(run);
+                run.Host.Tap("UA193065000000026200000100006");         // no other own EUR account or card to take the rest
+                run.Host.Tap("Закрыть счет");
+                Assert.Contains("источник платежа не выбран", run.Host.Tap("Выполнить"));
+                run.Host.Tap("OK");
+                Assert.NotEqual("1", run.Client().AccountById("106").closed);
+                run.Host.Back();
+                run.Host.Back();
                 run.Host.Tap("UA033065000000026200000100003");
                 run.Host.Tap("Закрыть счет");
                 run.Host.Tap("Куда перевести средства");

@@ -247,6 +247,19 @@ namespace ValsaTo.Tests
                 screen = run.Host.Tap("Удалить");
                 Assert.DoesNotContain("Турция", screen);
                 Assert.Equal(new[] { "Операции в интернете" }, run.Client().cardrules.Where(r => r.cardid == "201").Select(r => r.name));
+
+                // A country picked before going back to choose an internet rule is not sent with it.
+                run.Host.Tap("Добавить");
+                run.Host.Tap("Разрешить платежи в стране");
+                run.Host.Tap("Выберите страну");
+                PickRow(run, "Турция");
+                run.Host.Tap("<f060>");
+                run.Host.Tap("Разрешить платежи в Интернет");
+                dates = run.Host.Items.Where(i => i.Kind == "date").ToList();
+                run.Host.Type(dates[0].Number.ToString(), from);
+                run.Host.Type(dates[1].Number.ToString(), to);
+                run.Host.Tap("Далее");
+                Assert.Equal("Операции в интернете", run.Client().cardrules.Last().name);
             }
         }
 

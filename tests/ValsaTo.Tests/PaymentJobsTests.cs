@@ -80,9 +80,15 @@ namespace ValsaTo.Tests
                 run.Host.Type("Сумма платежа", "300.00");
                 run.Host.Tap("Далее");
                 Assert.Contains("5.00", run.Screen);                      // fee step: 0.5 %, at least 5.00
-                string code = Regex.Match(run.Host.Tap("Оплатить сейчас"), @"code (\d{6})").Groups[1].Value;
+                string screen = run.Host.Tap("Оплатить сейчас");
+                string code = Regex.Match(screen, @"code (\d{6})").Groups[1].Value;
                 var op = run.Client().basket.Last();                      // registered into the basket, waiting for the code
                 Assert.Equal(("123456", 30000L, 500L, "1101"), (op.identpayer, op.amount, op.fee, op.addressid));
+                Assert.Contains("Платеж ожидает подтверждения", screen);
+                Assert.DoesNotContain("Платеж подтвержден", screen);
+
+                Assert.Contains("Неправильный код подтверждения", run.Host.Tap("Подтвердить"));   // nothing typed yet
+                run.Host.Tap("OK");
 
                 run.Host.Type("Введите код подтверждения", code == "111111" ? "222222" : "111111");
                 run.Host.Tap("Подтвердить");
