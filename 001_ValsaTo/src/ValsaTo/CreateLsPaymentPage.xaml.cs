@@ -969,6 +969,7 @@ namespace ValsaTo
 
             CentralApproveLs.IsVisible = false;
             stSavePanel.IsVisible = false;
+            stNextSchedulePanel.IsVisible = false;
 
             stSaveSchedulePanel.IsVisible = true;
             slTypeSchedule.IsVisible = true;

@@ -911,6 +911,7 @@ namespace ValsaTo
             CentralApproveMobile.IsVisible = false;
 
             stSavePanel.IsVisible = false;
+            stNextSchedulePanel.IsVisible = false;
             stSaveSchedulePanel.IsVisible = true;
 
             slTypeSchedule.IsVisible = true;
