@@ -309,6 +309,16 @@ namespace ValsaTo.Tests
                 Assert.Contains("{0671234567}", run.Screen);
                 Assert.Contains("{75.00}", run.Screen);
                 Assert.Equal(Salary, Rest(run));
+
+                // "Now" chosen before the repeat is picked again stays chosen.
+                run.Host.Tap("Далее");
+                run.Host.Tap("Далее");
+                int now = run.Host.Items.Single(i => i.Text == "Сейчас").Number;
+                run.Host.Tap(run.Host.Items.Last(i => i.Number < now && i.Kind == "tap").Number.ToString());
+                run.Host.Tap("Ежемесячно");
+                run.Host.Tap(run.Host.Items.Last(i => i.Kind == "row" && i.Text.Contains("Ежемесячно")).Number.ToString());
+                run.Host.Tap("Добавить в расписание");
+                Assert.Equal("1", run.Client().schedules.Single().shnow);
             }
         }
 
