@@ -7,7 +7,7 @@ using Xunit;
 
 namespace ValsaTo.Tests
 {
-    /// <summary>Jobs 26-31: accounts, opening and closing, certificates, documents, sent requests.</summary>
+    /// <summary>Accounts, opening and closing, certificates, documents, sent requests.</summary>
     public class AccountJobsTests
     {
         static void OpenAccounts(AppRun run)

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace ValsaTo.Tests
 {
-    /// <summary>Jobs 10-25: the main screen and the cards section, run as the user runs them.</summary>
+    /// <summary>The main screen and the cards section, run as the user runs them.</summary>
     public class CardJobsTests
     {
         const string NoFeeSource = "Не указана карта/счет для оплаты комиссии";

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ValsaTo.Tests
 {
-    /// <summary>Jobs 32-42: deposits, loans, safe boxes, powers of attorney, documents for review, run as the user runs them.</summary>
+    /// <summary>Deposits, loans, safe boxes, powers of attorney, documents for review, run as the user runs them.</summary>
     public class DepositJobsTests
     {
         static string Open(AppRun run, string menu)
@@ -40,7 +40,7 @@ namespace ValsaTo.Tests
         static BankServer.Deposit Deposit(AppRun run, string id) => run.Client().deposits.Single(d => d.id == id);
 
         [Fact]
-        public void Job32_DepositsListDetailsStatementAgreementAndArchive()
+        public void DepositsListDetailsStatementAgreementAndArchive()
         {
             using (var run = AppRun.LoggedInWithoutTapGuard())
             {
@@ -71,7 +71,7 @@ namespace ValsaTo.Tests
         }
 
         [Fact]
-        public void Job33_OpenedDepositWithATopUpNowTakesTheMoneyAndIsListed()
+        public void OpenedDepositWithATopUpNowTakesTheMoneyAndIsListed()
         {
             using (var run = AppRun.LoggedInWithoutTapGuard())
             {
@@ -96,7 +96,7 @@ namespace ValsaTo.Tests
         }
 
         [Fact]
-        public void Job34_TopUpOnceChecksTheAmountRefusesAWrongCodeAndMovesTheMoney()
+        public void TopUpOnceChecksTheAmountRefusesAWrongCodeAndMovesTheMoney()
         {
             using (var run = AppRun.LoggedInWithoutTapGuard())
             {
@@ -127,7 +127,7 @@ namespace ValsaTo.Tests
         }
 
         [Fact]
-        public void Job35_WithdrawIsSentToTheBranchOrPaidOutAfterTheSmsCode()
+        public void WithdrawIsSentToTheBranchOrPaidOutAfterTheSmsCode()
         {
             using (var run = AppRun.LoggedInWithoutTapGuard())
             {
@@ -155,7 +155,7 @@ namespace ValsaTo.Tests
         }
 
         [Fact]
-        public void Job36_RenameStartsFromTheDepositsNameAndRenamesIt()
+        public void RenameStartsFromTheDepositsNameAndRenamesIt()
         {
             using (var run = AppRun.LoggedInWithoutTapGuard())
             {
@@ -176,7 +176,7 @@ namespace ValsaTo.Tests
         }
 
         [Fact]
-        public void Job37_AutoProlongationTurnsOffAndOn()
+        public void AutoProlongationTurnsOffAndOn()
         {
             using (var run = AppRun.LoggedInWithoutTapGuard())
             {
@@ -194,7 +194,7 @@ namespace ValsaTo.Tests
         }
 
         [Fact]
-        public void Job38_LoansWithStatementsAndArchive()
+        public void LoansWithStatementsAndArchive()
         {
             using (var run = AppRun.LoggedInWithoutTapGuard())
             {
@@ -215,7 +215,7 @@ namespace ValsaTo.Tests
         }
 
         [Fact]
-        public void Job39_SafeBoxesListDetailsAgreementAndRequests()
+        public void SafeBoxesListDetailsAgreementAndRequests()
         {
             using (var run = AppRun.LoggedInWithoutTapGuard())
             {
@@ -233,7 +233,7 @@ namespace ValsaTo.Tests
         }
 
         [Fact]
-        public void Job40_ProlongingALeaseRefusesAnEarlierDateAndChargesTheQuotedFee()
+        public void ProlongingALeaseRefusesAnEarlierDateAndChargesTheQuotedFee()
         {
             using (var run = AppRun.LoggedInWithoutTapGuard())
             {
@@ -260,7 +260,7 @@ namespace ValsaTo.Tests
         }
 
         [Fact]
-        public void Job41_PowerOfAttorneyIsCheckedCreatedAndListed()
+        public void PowerOfAttorneyIsCheckedCreatedAndListed()
         {
             using (var run = AppRun.LoggedInWithoutTapGuard())
             {
@@ -292,7 +292,7 @@ namespace ValsaTo.Tests
         }
 
         [Fact]
-        public void Job42_DocumentsForReviewOpenThePrintableOne()
+        public void DocumentsForReviewOpenThePrintableOne()
         {
             using (var run = AppRun.LoggedInWithoutTapGuard())
             {

@@ -18,7 +18,7 @@ namespace ValsaTo.Tests
         /// <summary>Types into the nth entry on the screen (for entries that already show text or stars).</summary>
         static void TypeEntry(HostDriver host, int nth, string value) => host.Type(host.Items.Where(i => i.Kind == "entry").ElementAt(nth).Number.ToString(), value);
 
-        // Job 1: the phone finds the client and opens the password panel with the greeting.
+        // The phone finds the client and opens the password panel with the greeting.
         [Fact]
         public void PhoneIdentifiesClient()
         {
@@ -35,7 +35,7 @@ namespace ValsaTo.Tests
             }
         }
 
-        // Job 2: first activation by the SMS activation code, then a login with the new password.
+        // First activation by the SMS activation code, then a login with the new password.
         [Fact]
         public void FirstActivationSetsPasswordAndLogsIn()
         {
@@ -61,7 +61,7 @@ namespace ValsaTo.Tests
             }
         }
 
-        // Job 3: login with password and SMS code; the stored ticket lets a restarted app in without a new code.
+        // Login with password and SMS code; the stored ticket lets a restarted app in without a new code.
         [Fact]
         public void LoginThenQuickReloginAfterRestart()
         {
@@ -82,7 +82,7 @@ namespace ValsaTo.Tests
             }
         }
 
-        // Job 6: demo mode from the float menu, after a first "no".
+        // Demo mode from the float menu, after a first "no".
         [Fact]
         public void DemoModeLogsInAsDemoClient()
         {
@@ -104,7 +104,7 @@ namespace ValsaTo.Tests
             }
         }
 
-        // Job 7: an unknown phone opens the registration request, which the server keeps.
+        // An unknown phone opens the registration request, which the server keeps.
         [Fact]
         public void UnknownPhoneSendsRegistrationRequest()
         {
@@ -126,7 +126,7 @@ namespace ValsaTo.Tests
             }
         }
 
-        // Job 9: the exit menu item asks first; "yes" ends the session and returns to the login page.
+        // The exit menu item asks first; "yes" ends the session and returns to the login page.
         [Fact]
         public void ExitAsksThenLogsOut()
         {
@@ -158,7 +158,7 @@ namespace ValsaTo.Tests
             }
         }
 
-        // Job 62: the rates strip on the login page opens the rates page.
+        // The rates strip on the login page opens the rates page.
         [Fact]
         public void RatesStripOpensCurrencyRates()
         {
@@ -173,7 +173,7 @@ namespace ValsaTo.Tests
             }
         }
 
-        // Job 63: the branch/ATM map pages from the login page (the header switches them), then the lists and a branch's details from the menu.
+        // The branch/ATM map pages from the login page (the header switches them), then the lists and a branch's details from the menu.
         [Fact]
         public void BranchesAndAtmsListsAndMaps()
         {
@@ -207,7 +207,7 @@ namespace ValsaTo.Tests
             }
         }
 
-        // Job 64: the contact center sheet opens Telegram or dials the call center.
+        // The contact center sheet opens Telegram or dials the call center.
         [Fact]
         public void ContactCenterOpensTelegramOrDials()
         {
@@ -233,7 +233,7 @@ namespace ValsaTo.Tests
             Assert.Contains("call 0 800 000 000", seen.ToString());
         }
 
-        // Job 65: the footer links open the privacy policy and the public offer pages.
+        // The footer links open the privacy policy and the public offer pages.
         [Fact]
         public void PolicyAndPublicOfferPagesOpen()
         {
@@ -251,7 +251,7 @@ namespace ValsaTo.Tests
             }
         }
 
-        // Job 68: the float menu shows the display parameters.
+        // The float menu shows the display parameters.
         [Fact]
         public void DisplayParametersAlert()
         {
@@ -266,7 +266,7 @@ namespace ValsaTo.Tests
             }
         }
 
-        // Job 1 branches: a blocked client is refused; a phone shared by two clients asks for the login.
+        // Phone lookup branches: a blocked client is refused; a phone shared by two clients asks for the login.
         [Fact]
         public void BlockedClientRefusedAndSharedPhoneAsksLogin()
         {
@@ -283,7 +283,7 @@ namespace ValsaTo.Tests
             }
         }
 
-        // Job 3 rules: an empty or wrong password is refused; an empty or wrong SMS code is refused and the right one still works.
+        // Login rules: an empty or wrong password is refused; an empty or wrong SMS code is refused and the right one still works.
         [Fact]
         public void WrongPasswordAndWrongSmsCodeAreRefused()
         {
@@ -323,7 +323,7 @@ namespace ValsaTo.Tests
             }
         }
 
-        // Job 2 rules: the new password must be repeated and Latin; a wrong activation code leaves the client unactivated.
+        // Activation rules: the new password must be repeated and Latin; a wrong activation code leaves the client unactivated.
         [Fact]
         public void ActivationChecksPasswordsAndCode()
         {
@@ -350,7 +350,7 @@ namespace ValsaTo.Tests
             }
         }
 
-        // Job 3 branch: a stored ticket the server no longer knows falls back to the full login with an SMS code.
+        // Login branch: a stored ticket the server no longer knows falls back to the full login with an SMS code.
         [Fact]
         public void StaleTicketFallsBackToSmsLogin()
         {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace ValsaTo.Tests
 {
-    /// <summary>Jobs 50-59: mobile top-up, service payments through the search and the server-driven form,
+    /// <summary>Mobile top-up, service payments through the search and the server-driven form,
     /// personal-account payments, the payments archive, operations and registries, debts, the basket,
     /// regular payments and the statistics chart, run through the real pages against the bank server stand-in.</summary>
     public class PaymentJobsTests
@@ -35,7 +35,7 @@ namespace ValsaTo.Tests
         }
 
         [Fact]
-        public void Job50_MobileTopUpFromAContactIsPaidNow()
+        public void MobileTopUpFromAContactIsPaidNow()
         {
             using (var run = Menu("Пополнить мобильный <f054>"))
             {
@@ -58,7 +58,7 @@ namespace ValsaTo.Tests
         }
 
         [Fact]
-        public void Job51_ServicePaymentFoundForAnAddressIsApprovedWithTheSmsCodeAndShownInOperations()
+        public void ServicePaymentFoundForAnAddressIsApprovedWithTheSmsCodeAndShownInOperations()
         {
             using (var run = Menu("Платежи <f054>"))
             {
@@ -110,7 +110,7 @@ namespace ValsaTo.Tests
         }
 
         [Fact]
-        public void Job52_PersonalAccountPaymentTakesTheDebtAsItsAmount()
+        public void PersonalAccountPaymentTakesTheDebtAsItsAmount()
         {
             using (var run = Found("Водоканал", "Киевводоканал"))
             {
@@ -138,7 +138,7 @@ namespace ValsaTo.Tests
         }
 
         [Fact]
-        public void Job53_ArchivePaymentRepeatedIntoTheBasketAndCopiedIntoTheForm()
+        public void ArchivePaymentRepeatedIntoTheBasketAndCopiedIntoTheForm()
         {
             using (var run = Menu("Архив платежей <f054>"))
             {
@@ -167,7 +167,7 @@ namespace ValsaTo.Tests
         }
 
         [Fact]
-        public void Job54_OperationsDeleteAPendingPaymentAndShowTheArchiveOfAPeriod()
+        public void OperationsDeleteAPendingPaymentAndShowTheArchiveOfAPeriod()
         {
             using (var run = Menu("Операции в RB24 <f054>"))
             {
@@ -192,7 +192,7 @@ namespace ValsaTo.Tests
         }
 
         [Fact]
-        public void Job55_RegistryOfAPeriodOpensTheOperationsOfTheSelectedGroup()
+        public void RegistryOfAPeriodOpensTheOperationsOfTheSelectedGroup()
         {
             using (var run = Menu("Операции в RB24 <f054>"))
             {
@@ -217,7 +217,7 @@ namespace ValsaTo.Tests
         }
 
         [Fact]
-        public void Job56_SelectedDebtIsPaidFromTheSourceAndLeavesTheList()
+        public void SelectedDebtIsPaidFromTheSourceAndLeavesTheList()
         {
             using (var run = Menu("Задолженность <f054>"))
             {
@@ -242,7 +242,7 @@ namespace ValsaTo.Tests
         }
 
         [Fact]
-        public void Job57_BasketPaysTheSelectedPaymentAndDeletesTheOther()
+        public void BasketPaysTheSelectedPaymentAndDeletesTheOther()
         {
             using (var run = Menu("Пополнить мобильный <f054>"))
             {
@@ -272,7 +272,7 @@ namespace ValsaTo.Tests
         }
 
         [Fact]
-        public void Job58_RegularPaymentsAreListedEditedAndDeleted()
+        public void RegularPaymentsAreListedEditedAndDeleted()
         {
             using (var run = Menu("Расписание <f054>"))
             {
@@ -323,7 +323,7 @@ namespace ValsaTo.Tests
         }
 
         [Fact]
-        public void Job59_StatisticsChartIsComputedFromTheOperationsAndKeepsItsFilter()
+        public void StatisticsChartIsComputedFromTheOperationsAndKeepsItsFilter()
         {
             using (var run = Menu("Задолженность <f054>"))
             {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace ValsaTo.Tests
 {
-    /// <summary>Job 67: push notifications through the Android head's messaging service and MainActivity.</summary>
+    /// <summary>Push notifications through the Android head's messaging service and MainActivity.</summary>
     public class PushJobTests
     {
         static NotificationManager Shade => (NotificationManager)Application.Context.GetSystemService(Context.NotificationService);

@@ -43,7 +43,7 @@ namespace ValsaTo.Tests
             public Task<FingerprintAuthenticationResult> AuthenticateAsync(AuthenticationRequestConfiguration config) => Task.FromResult(new FingerprintAuthenticationResult { Authenticated = false });
         }
 
-        // Job 60: the inbox from the menu's envelope; opening a message shows its body and marks it read, as the refreshed list shows.
+        // The inbox from the menu's envelope; opening a message shows its body and marks it read, as the refreshed list shows.
         [Fact]
         public void MessagesOpenAndAreMarkedRead()
         {
@@ -66,7 +66,7 @@ namespace ValsaTo.Tests
             }
         }
 
-        // Job 61: two photos and the form (first with required fields left empty), sent with one photo missing; the next load shows them.
+        // Two photos and the form (first with required fields left empty), sent with one photo missing; the next load shows them.
         [Fact]
         public void DocumentPhotosAndFormAreSent()
         {
@@ -107,7 +107,7 @@ namespace ValsaTo.Tests
             }
         }
 
-        // Job 66: the password change from the settings page, confirmed by the SMS code (a wrong one first); the next login needs the new password.
+        // The password change from the settings page, confirmed by the SMS code (a wrong one first); the next login needs the new password.
         [Fact]
         public void PasswordChangeIsTheNextLoginsPassword()
         {
@@ -144,7 +144,7 @@ namespace ValsaTo.Tests
             }
         }
 
-        // Job 4: a PIN set in the settings opens the restarted app (a wrong PIN first), with no new SMS code.
+        // A PIN set in the settings opens the restarted app (a wrong PIN first), with no new SMS code.
         [Fact]
         public void PinFromSettingsOpensTheApp()
         {
@@ -169,7 +169,7 @@ namespace ValsaTo.Tests
             }
         }
 
-        // Job 5: fingerprint login chosen in the settings opens the restarted app by itself.
+        // Fingerprint login chosen in the settings opens the restarted app by itself.
         [Fact]
         public void FingerprintFromSettingsOpensTheApp()
         {

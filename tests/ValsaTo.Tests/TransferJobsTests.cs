@@ -3,7 +3,7 @@ using Xunit;
 
 namespace ValsaTo.Tests
 {
-    /// <summary>Jobs 43-49: transfers from the hub (own, this bank, another bank, invoice QR, another bank's card,
+    /// <summary>Transfers from the hub (own, this bank, another bank, invoice QR, another bank's card,
     /// preset transfers) and currency exchange, run through the real pages against the bank server stand-in.</summary>
     public class TransferJobsTests
     {
@@ -19,7 +19,7 @@ namespace ValsaTo.Tests
         static long Rest(AppRun run, string accountId, string login = "ivanov") => run.Client(login).AccountById(accountId).rest;
 
         [Fact]
-        public void Job43_PresetTransferAsksItsExtraFieldsAndPaysTheBanksAccount()
+        public void PresetTransferAsksItsExtraFieldsAndPaysTheBanksAccount()
         {
             using (var run = Hub())
             {
@@ -40,7 +40,7 @@ namespace ValsaTo.Tests
         }
 
         [Fact]
-        public void Job44_OwnTransferPaidNowMovesTheAmount()
+        public void OwnTransferPaidNowMovesTheAmount()
         {
             using (var run = Hub())
             {
@@ -56,7 +56,7 @@ namespace ValsaTo.Tests
         }
 
         [Fact]
-        public void Job45_TransferToAnotherClientsCardMovesAmountAndFee()
+        public void TransferToAnotherClientsCardMovesAmountAndFee()
         {
             using (var run = Hub())
             {
@@ -74,7 +74,7 @@ namespace ValsaTo.Tests
         }
 
         [Fact]
-        public void Job46_TransferToAnotherBankFilledBySearchWithNonResidentCountry()
+        public void TransferToAnotherBankFilledBySearchWithNonResidentCountry()
         {
             using (var run = Hub())
             {
@@ -99,7 +99,7 @@ namespace ValsaTo.Tests
         }
 
         [Fact]
-        public void Job47_InvoiceQrFromTheHubFillsTheTransferThatGoesToTheBasket()
+        public void InvoiceQrFromTheHubFillsTheTransferThatGoesToTheBasket()
         {
             using (var run = Hub())
             {
@@ -123,7 +123,7 @@ namespace ValsaTo.Tests
         }
 
         [Fact]
-        public void Job48_CardToCardWithTheCameraScannerPaysAmountAndFee()
+        public void CardToCardWithTheCameraScannerPaysAmountAndFee()
         {
             using (var run = Hub())
             {
@@ -141,7 +141,7 @@ namespace ValsaTo.Tests
         }
 
         [Fact]
-        public void Job49_BuyCurrencyShowsBothSidesAndMovesBothAmounts()
+        public void BuyCurrencyShowsBothSidesAndMovesBothAmounts()
         {
             using (var run = AppRun.LoggedIn())
             {
