@@ -503,7 +503,7 @@ namespace Cards
             if (App.errortext != "")
             {
                 act = null;
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
             else
             {
@@ -517,7 +517,7 @@ namespace Cards
                 await Task.Delay(ConfigClass.waitAfterPush);
             };
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         async void OnShevronButton_TopAcc(object sender, EventArgs e)
@@ -532,7 +532,7 @@ namespace Cards
                 await Task.Delay(ConfigClass.waitAfterPush);
             };
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
 
         }
 
@@ -596,7 +596,7 @@ namespace Cards
 
             try
             {
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
             catch { }
 
@@ -623,7 +623,7 @@ namespace Cards
 
             isActive = false;
 
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
 
         }
 
@@ -699,7 +699,7 @@ namespace Cards
             ((ListView)sender).IsRefreshing = false;
             isActive = false;
 
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         public void OnReturnClicked(object sender, EventArgs e)

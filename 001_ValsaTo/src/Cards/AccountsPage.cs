@@ -320,7 +320,7 @@ namespace Cards
             switchToClosedAccounts = newClosed;
             lstDatazone.ItemsSource = null;
             await App.RootPg.showWaitAsync2(DoLoad, null, null, SlPopupPage, SlPopupShadowPage);
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         /// <summary>
@@ -375,7 +375,7 @@ namespace Cards
             // the login-page check instead of opening the requests page.
             if (App.errortext != "")
             {
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
             else
             {
@@ -439,7 +439,7 @@ namespace Cards
             }
             SlPopupWaitPage.IsVisible = false;
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         public async void OnAccountClicked(object sender, EventArgs e)
@@ -466,7 +466,7 @@ namespace Cards
             }
             SlPopupWaitPage.IsVisible = false;
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
         public async void OnListRefresh(object sender, EventArgs e)
         {
@@ -483,7 +483,7 @@ namespace Cards
             await App.RootPg.showWaitAsync2(DoLoad, null, null, SlPopupPage, SlPopupShadowPage);
             ((ListView)sender).IsRefreshing = false;
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
         #endregion
 

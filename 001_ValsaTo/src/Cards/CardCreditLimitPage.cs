@@ -285,7 +285,7 @@ namespace Cards
             // after that the app always returns to the start page, whatever the outcome.
             isActive = false;
             // Вернуться на стартовую страницу
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         //
@@ -308,7 +308,7 @@ namespace Cards
             if (App.errortext != "")
             {
                 //  При ошибке - вернуться на стартовую страницу
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
                 return;
             }
             await Navigation.PushAsync(pageWRequest);

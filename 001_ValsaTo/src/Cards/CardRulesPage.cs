@@ -1369,7 +1369,7 @@ namespace Cards
             await App.RootPg.showWaitAsync2(DoDeleteCurrentRule, null, null, SlPopupPage, SlPopupShadowPage);
             // This runs after every delete attempt. It presumably moves to the login page only
             // when the session state asks for it, and that logic is not in this file.
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         // Handle BUTTONS below
@@ -1402,7 +1402,7 @@ namespace Cards
 
             isActive = false;
 
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
 
@@ -1538,7 +1538,7 @@ namespace Cards
 
             isActive = false;
 
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
 
         }
 
@@ -1569,7 +1569,7 @@ namespace Cards
             // When the archive load sets an error, the request page is not pushed.
             if (App.errortext != "")
             {
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
             else
             {
@@ -1660,7 +1660,7 @@ namespace Cards
             ((ListView)sender).IsRefreshing = false;
             isActive = false;
 
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
 
@@ -1991,7 +1991,7 @@ namespace Cards
 
             isActive = false;
 
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         private long vAmountWithdrawal = 0;

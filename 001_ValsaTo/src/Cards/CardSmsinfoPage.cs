@@ -508,10 +508,10 @@ namespace Cards
 
         public async void OnDeleteCurrentItem_Callback()
         {
-            // The delete runs inside the wait popup. ReturnToLoginPage is called after every
+            // The delete runs inside the wait popup. ReturnToLoginPageIfSessionEnded is called after every
             // server operation here, and after the refresh and create flows as well.
             await App.RootPg.showWaitAsync2(DoDeleteCurrentSmsinfo, null, null, SlPopupPage, SlPopupShadowPage);
-            await App.RootPg.ReturnToLoginPage();            
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();            
         }
 
         private async void OnCreateCancelled(object sender, EventArgs args)
@@ -544,7 +544,7 @@ namespace Cards
             if (App.RootPg.IsWaitAfterPush)
                 await Task.Delay(ConfigClass.waitAfterPush);
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         private async void OnShevronButton_TopLeft(object sender, EventArgs e)
@@ -557,7 +557,7 @@ namespace Cards
             if (App.RootPg.IsWaitAfterPush)
                 await Task.Delay(ConfigClass.waitAfterPush);
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         private async void OnShevronButton_TopMiddle(object sender, EventArgs e)
@@ -579,11 +579,11 @@ namespace Cards
             await App.RootPg.showWaitAsync2(pageWRequest.DoRequestLoad, null, null, SlPopupPage, SlPopupShadowPage);
 
             // The flag is cleared before navigation. The archive page opens only when loading left
-            // App.errortext empty; otherwise it goes to ReturnToLoginPage.
+            // App.errortext empty; otherwise it goes to ReturnToLoginPageIfSessionEnded.
             isActive = false;
             if (App.errortext != "")
             {
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
             else
                 await Navigation.PushAsync(pageWRequest);
@@ -683,7 +683,7 @@ namespace Cards
             if (App.RootPg.IsWaitAfterPush)
                 await Task.Delay(ConfigClass.waitAfterPush);
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         public void OnReturnClicked(object sender, EventArgs e)

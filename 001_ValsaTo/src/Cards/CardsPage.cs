@@ -361,7 +361,7 @@ namespace Cards {
             lstDatazone.ItemsSource = null;
 
             await ValsaTo.App.RootPg.showWaitAsync2(DoLoad, DoLoadOk, null, SlPopupPage, SlPopupShadowPage);
-            await ValsaTo.App.RootPg.ReturnToLoginPage();
+            await ValsaTo.App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         public async void OnArrangeCards_Begin(object sender, EventArgs e) {
@@ -415,7 +415,7 @@ namespace Cards {
             lstDatazone.ItemsSource = null;
 
             await ValsaTo.App.RootPg.showWaitAsync2(DoLoad, DoLoadOk, null, SlPopupPage, SlPopupShadowPage);
-            await ValsaTo.App.RootPg.ReturnToLoginPage();
+            await ValsaTo.App.RootPg.ReturnToLoginPageIfSessionEnded();
 
             if (ValsaTo.App.RootPg.IsWaitAfterPush) await Task.Delay(ConfigClass.waitAfterPush);
 
@@ -492,11 +492,11 @@ namespace Cards {
             await ValsaTo.App.RootPg.showWaitAsync2(pageWRequest.DoRequestLoad, null, null, SlPopupPage, SlPopupShadowPage);
 
             // The guard is released before navigating. A non-empty App.errortext after the request
-            // load goes to ReturnToLoginPage instead of opening the request page.
+            // load goes to ReturnToLoginPageIfSessionEnded instead of opening the request page.
             isActive = false;
 
             if (ValsaTo.App.errortext != "") {
-                await ValsaTo.App.RootPg.ReturnToLoginPage();
+                await ValsaTo.App.RootPg.ReturnToLoginPageIfSessionEnded();
             } else await Navigation.PushAsync(pageWRequest);
         }
         public async void OnShevronButton_TopRight(object sender, EventArgs e) {
@@ -551,7 +551,7 @@ namespace Cards {
             if (ValsaTo.App.RootPg.IsWaitAfterPush) await Task.Delay(ConfigClass.waitAfterPush);
             isActive = false;
 
-            await ValsaTo.App.RootPg.ReturnToLoginPage();
+            await ValsaTo.App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         public async void OnBtnCardCloseSelected(object sender, EventArgs e) {
@@ -585,7 +585,7 @@ namespace Cards {
             if (ValsaTo.App.RootPg.IsWaitAfterPush) await Task.Delay(ConfigClass.waitAfterPush);
             isActive = false;
 
-            await ValsaTo.App.RootPg.ReturnToLoginPage();
+            await ValsaTo.App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         public async void OnListRefresh(object sender, EventArgs e) {
@@ -603,7 +603,7 @@ namespace Cards {
             lstDatazone.ItemsSource = CardsLst;
             isActive = false;
 
-            await ValsaTo.App.RootPg.ReturnToLoginPage();
+            await ValsaTo.App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
         public void OnReturnClicked(object sender, EventArgs e) {
             if (isActive) return;

@@ -591,9 +591,9 @@ namespace ValsaTo
             ((ListView)sender).IsRefreshing = false;
             isActive = false;
 
-            // After every reload, ReturnToLoginPage on the root page is awaited, whatever the load
+            // After every reload, ReturnToLoginPageIfSessionEnded on the root page is awaited, whatever the load
             // result was.
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         public async void OnButExecFilterDataClicked(object sender, EventArgs e)
@@ -607,7 +607,7 @@ namespace ValsaTo
             await App.RootPg.showWaitAsync2(new WaitCallbackFunc(DoLoad_Statements),null,null, SlPopupPage, SlPopupShadowPage);
             isActive = false;
 
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }        
 
         // диалог печати выписки

@@ -442,9 +442,9 @@ CreatorClass.CreatorLabel(new Label { }, "HSE,FB",
 
             this.isActive = false;
 
-            // ReturnToLoginPage is awaited after every approve, whether it succeeded or not. What
+            // ReturnToLoginPageIfSessionEnded is awaited after every approve, whether it succeeded or not. What
             // it does is decided inside App.RootPg.
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         public void OnButStartApproveBasketAllClicked(object sender, EventArgs e)
@@ -525,7 +525,7 @@ CreatorClass.CreatorLabel(new Label { }, "HSE,FB",
             lstBasket.ItemsSource = basketItemCollection;
             this.isActive = false;
             lstBasket.IsRefreshing = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
 
@@ -710,7 +710,7 @@ CreatorClass.CreatorLabel(new Label { }, "HSE,FB",
             this.isActive = false;
             try
             {
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
             catch { }
         }

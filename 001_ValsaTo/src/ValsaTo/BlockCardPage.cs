@@ -349,7 +349,7 @@ namespace ValsaTo
             // The guard is cleared before the return to login so the page does not stay locked if
             // it is shown again.
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         public void ShowStaticWaitPage()

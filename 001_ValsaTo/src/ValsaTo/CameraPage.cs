@@ -860,7 +860,7 @@ namespace ValsaTo
 		        App.RootPg.showWaitAsync2(saveImageTo, saveImageToOk, saveImageToError, this.SlPopupPage,
 		            this.SlPopupShadowPage);
 		    this.isActive = false;
-		    await App.RootPg.ReturnToLoginPage();
+		    await App.RootPg.ReturnToLoginPageIfSessionEnded();
 	    }
 
 	    public async void StartSaveImageAll()
@@ -870,7 +870,7 @@ namespace ValsaTo
 		        App.RootPg.showWaitAsync2(saveImageTo, saveImageToOk, saveImageToError, this.SlPopupPage,
 		            this.SlPopupShadowPage);
 		    this.isActive = false;
-		    await App.RootPg.ReturnToLoginPage();
+		    await App.RootPg.ReturnToLoginPageIfSessionEnded();
 	    }
 
 	    public void saveImageTo()

@@ -402,7 +402,7 @@ namespace ValsaTo
 
             isActive = false;
 
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         public void ShowStaticWaitPage()

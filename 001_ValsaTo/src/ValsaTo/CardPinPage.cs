@@ -456,7 +456,7 @@ namespace ValsaTo
             // Every path that reaches here ends by returning to the login screen, including when
             // no card is set or the request failed. The result popup shown just before is not
             // awaited, so its ClosePage callback may never run.
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         public void ShowStaticWaitPage()

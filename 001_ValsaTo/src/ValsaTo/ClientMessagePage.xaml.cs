@@ -315,7 +315,7 @@ namespace ValsaTo
 
             // Runs after every refresh, successful or not, so a result that requires a new login
             // is acted on here.
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
             // The busy flag is released now, so an unread message found by the reload can open.
             if (App.RootPg.isFoundMessages())
                 SetNewMessage();
@@ -349,7 +349,7 @@ namespace ValsaTo
                 // both the success and the error path, so the text is fetched even if marking it
                 // read failed.
                 await App.RootPg.showWaitAsync2(() => DoMessageRead(), () => DoMessageIdLoad(), () => DoMessageIdLoad(), SlPopupPage, SlPopupShadowPage);
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
 
                 // Only messages whose destination is "0" open the detail panel; others are marked
                 // read and loaded but stay hidden.

@@ -1002,7 +1002,7 @@ namespace ValsaTo
 
             DoCloseCardAccountOk();
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         /// <summary>

@@ -539,7 +539,7 @@ namespace ValsaTo
             // navigation are no longer blocked.
             isActive = false;
             //  Return to login page
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         //  After

@@ -582,7 +582,7 @@ namespace ValsaTo
             isActive = false;
             // This runs after both success and failure, so every path that reaches it ends by
             // returning to the login page.
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
 

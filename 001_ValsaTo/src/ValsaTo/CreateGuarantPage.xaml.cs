@@ -871,7 +871,7 @@ namespace ValsaTo
             isActive = false;
 
             // Обмен успешен
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         /// <summary>

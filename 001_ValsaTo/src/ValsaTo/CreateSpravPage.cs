@@ -220,9 +220,9 @@ namespace ValsaTo
 			SlPopupWaitPage.IsVisible = false;
 
 			isActive = false;
-			// After the template page is pushed, control returns through ReturnToLoginPage, as it
+			// After the template page is pushed, control returns through ReturnToLoginPageIfSessionEnded, as it
 			// does after a submit.
-			await App.RootPg.ReturnToLoginPage();
+			await App.RootPg.ReturnToLoginPageIfSessionEnded();
 		}
 
 	    public void OnButRetClicked(object sender, EventArgs e)
@@ -401,7 +401,7 @@ namespace ValsaTo
 			isActive = false;
 			// Runs whether the request succeeded or failed. The success dialog's ClosePage
 			// callback removes this page when the user confirms.
-			await App.RootPg.ReturnToLoginPage();
+			await App.RootPg.ReturnToLoginPageIfSessionEnded();
 		}
 
 		public void ShowStaticWaitPage()

@@ -338,7 +338,7 @@ namespace ValsaTo
             {
                 // Runs after every load, whether it succeeded or not, and any exception from it is
                 // swallowed.
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
             catch { }
         }
@@ -365,7 +365,7 @@ namespace ValsaTo
             isActive = false;
             try
             {
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
             catch { }
         }
@@ -429,7 +429,7 @@ namespace ValsaTo
             isActive = false;
             try
             {
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
             catch { }
         }
@@ -542,7 +542,7 @@ namespace ValsaTo
 
             try
             {
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
             catch { }
         }

@@ -921,7 +921,7 @@ namespace ValsaTo
             }
             else
             {
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
         }
 
@@ -1099,7 +1099,7 @@ namespace ValsaTo
             try
             {
                 await App.RootPg.showWaitAsync2(getRate, getRateOk, null, SlPopupPage, SlPopupShadowPage);
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
             catch
             {
@@ -1115,7 +1115,7 @@ namespace ValsaTo
             try
             {
                 await App.RootPg.showWaitAsync2(execCurrencyExchange, execCurrencyExchangeOk, null, SlPopupPage, SlPopupShadowPage);
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
             catch
             {

@@ -733,7 +733,7 @@ namespace ValsaTo
             isActive = false;
             try
             {
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
             catch
             {
@@ -769,7 +769,7 @@ namespace ValsaTo
             isActive = false;
             try
             {
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
             catch
             {

@@ -958,10 +958,10 @@ namespace ValsaTo
                 await Task.Delay(ConfigClass.waitAfterPush);
             }
             isActive = false;
-            // ReturnToLoginPage is awaited after every server step, whatever the step's outcome.
+            // ReturnToLoginPageIfSessionEnded is awaited after every server step, whatever the step's outcome.
             try
             {
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
             catch { }
         }
@@ -1291,7 +1291,7 @@ namespace ValsaTo
             isActive = false;
             try
             {
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
             catch { }
         }
@@ -1384,7 +1384,7 @@ namespace ValsaTo
             isActive = false;
             try
             {
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
             catch { }
         }       
@@ -1435,7 +1435,7 @@ namespace ValsaTo
             isActive = false;
             try
             {
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
             catch { }
         }

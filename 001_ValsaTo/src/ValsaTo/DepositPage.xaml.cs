@@ -339,7 +339,7 @@ namespace ValsaTo
             await App.RootPg.showWaitAsync2((WaitCallbackFunc)DoDeposit, DoDepositOk, null, SlPopupPage, SlPopupShadowPage);
             isActive = false;
 
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
 
         }
 
@@ -357,7 +357,7 @@ namespace ValsaTo
             await App.RootPg.showWaitAsync2((WaitCallbackFunc)DoDeposit, DoDepositOk, null, SlPopupPage, SlPopupShadowPage);
             isActive = false;
 
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         void Handle_ItemTapped(object sender, ItemTappedEventArgs e)
@@ -381,7 +381,7 @@ namespace ValsaTo
 
                 await App.RootPg.showWaitAsync2((WaitCallbackFunc)StartAddDepositTo, StartAddDepositToOk, null, SlPopupPage, SlPopupShadowPage);
 
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
  
             } else 
             {
@@ -420,7 +420,7 @@ namespace ValsaTo
 
                 await App.RootPg.showWaitAsync2((WaitCallbackFunc)StartAddDepositTo, StartAddDepositToOk, null, SlPopupPage, SlPopupShadowPage);
 
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
 
             }
             else
@@ -438,7 +438,7 @@ namespace ValsaTo
             await App.RootPg.showWaitAsync2((WaitCallbackFunc)StartCreateDepositTo, StartCreateDepositToOk, null, SlPopupPage, SlPopupShadowPage);
             isActive = false;
 
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
 
         }
 
@@ -456,7 +456,7 @@ namespace ValsaTo
 
             if (App.errortext != "")
             {
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
             else
             {
@@ -472,7 +472,7 @@ namespace ValsaTo
 
             await App.RootPg.showWaitAsync2((WaitCallbackFunc)StartAddDepositTo, StartAddDepositToOk, null, SlPopupPage, SlPopupShadowPage);
 
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
             isActive = false;
 
 
@@ -484,7 +484,7 @@ namespace ValsaTo
             isActive = true;
 
             await App.RootPg.showWaitAsync2((WaitCallbackFunc)DoDepositStatementTo, DoDepositStatementToOk, null, SlPopupPage, SlPopupShadowPage);
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
 
             isActive = false;
 
@@ -499,7 +499,7 @@ namespace ValsaTo
             if (pcurritem.isClose) 
             {
                     await App.RootPg.showWaitAsync2((WaitCallbackFunc)StartReturnDepositTo, StartReturnDepositToOk, null, SlPopupPage, SlPopupShadowPage);
-                    await App.RootPg.ReturnToLoginPage();
+                    await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
             else
             {
@@ -689,7 +689,7 @@ namespace ValsaTo
 
             lstDeposit.IsRefreshing = false;
 
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         public void OnSetAutoExtention ( Object sender, EventArgs e)
@@ -762,7 +762,7 @@ namespace ValsaTo
             SlPopupWaitPage.IsVisible = false;
             isActive = false;
 
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
             
         }
 

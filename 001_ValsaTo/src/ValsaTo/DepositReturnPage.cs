@@ -704,7 +704,7 @@ namespace ValsaTo
             {
                 // Runs after every confirmation attempt that got past the empty check, whether it
                 // succeeded or not, and any exception it throws is dropped.
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
             catch
             {

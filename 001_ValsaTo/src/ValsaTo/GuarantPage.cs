@@ -397,7 +397,7 @@ namespace ValsaTo
 
             isActive = false;
 
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
 
             #endregion
 
@@ -446,7 +446,7 @@ namespace ValsaTo
 
             isActive = false;
 
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         public async void OnButRequestGuarantClicked(object sender, EventArgs e)
@@ -468,10 +468,10 @@ namespace ValsaTo
             isActive = false;
 
             // The request page is pushed only when its load left App.errortext empty. Otherwise
-            // control goes to ReturnToLoginPage.
+            // control goes to ReturnToLoginPageIfSessionEnded.
             if (App.errortext != "")
             {
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
             else
             {
@@ -660,7 +660,7 @@ namespace ValsaTo
 
             lstGuarant.IsRefreshing = false;
 
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
 
         }
 
@@ -697,7 +697,7 @@ namespace ValsaTo
 
             isActive = false;
 
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
 
         }
 

@@ -409,11 +409,11 @@ namespace ValsaTo
             lstBasket.ItemsSource = operdebtItemCollection;
             isActive = false;
             lstBasket.IsRefreshing = false;
-            // ReturnToLoginPage runs after every refresh, whether the request succeeded or failed;
+            // ReturnToLoginPageIfSessionEnded runs after every refresh, whether the request succeeded or failed;
             // its exceptions are swallowed so the refreshing spinner is already off.
             try
             {
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
             catch { }
             
@@ -573,7 +573,7 @@ namespace ValsaTo
             // busy flag and exits its try block before the payment request finishes; exceptions
             // thrown after the first await are not caught there.
             await App.RootPg.showWaitAsync2(execOperDebtTo, execOperDebtToOk, null, SlPopupPage, SlPopupShadowPage);
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         public void DoOperDebtTo()

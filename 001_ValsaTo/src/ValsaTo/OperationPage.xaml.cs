@@ -634,7 +634,7 @@ namespace ValsaTo
             // page only when the session requires it.
             try
             {
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
 
             }
             catch { };
@@ -889,7 +889,7 @@ namespace ValsaTo
                 if (App.errortext != "")
                 {
                     pgPaymentLs = null;
-                    await App.RootPg.ReturnToLoginPage();
+                    await App.RootPg.ReturnToLoginPageIfSessionEnded();
                 }
                 else
                 {
@@ -915,7 +915,7 @@ namespace ValsaTo
                 isActive = false;
                 try
                 {
-                    await App.RootPg.ReturnToLoginPage();
+                    await App.RootPg.ReturnToLoginPageIfSessionEnded();
 
                 }
                 catch { };
@@ -1011,7 +1011,7 @@ namespace ValsaTo
                 if (App.errortext != "")
                 {
                     pageOperationRee = null;
-                    await App.RootPg.ReturnToLoginPage();
+                    await App.RootPg.ReturnToLoginPageIfSessionEnded();
                 }
                 else
                 {
@@ -1049,7 +1049,7 @@ namespace ValsaTo
             lstOperation.IsRefreshing = false;
             try
             {
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
 
             }
             catch { };
@@ -1088,7 +1088,7 @@ namespace ValsaTo
             isActive = false;
             try
             {
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
 
             }
             catch { };
@@ -1207,7 +1207,7 @@ namespace ValsaTo
             try
             {
                 await App.RootPg.showWaitAsync2(this.deleteCurrentOperation, this.deleteCurrentOperationOk, null, SlPopupPage, SlPopupShadowPage);
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
 
             }
             catch { };

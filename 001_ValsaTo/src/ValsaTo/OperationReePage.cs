@@ -288,7 +288,7 @@ namespace ValsaTo
             isActive = false;
             try
             {
-                await App.RootPg.ReturnToLoginPage(); // Проверка блокировки (если блокировка, возврат на форму входа)
+                await App.RootPg.ReturnToLoginPageIfSessionEnded(); // Проверка блокировки (если блокировка, возврат на форму входа)
             }
             catch { }
 
@@ -310,7 +310,7 @@ namespace ValsaTo
             isActive = false;
             try
             {
-                await App.RootPg.ReturnToLoginPage(); // Проверка блокировки (если блокировка, возврат на форму входа)
+                await App.RootPg.ReturnToLoginPageIfSessionEnded(); // Проверка блокировки (если блокировка, возврат на форму входа)
             }
             catch { }
 
@@ -332,7 +332,7 @@ namespace ValsaTo
             isActive = false;
             try
             {
-                await App.RootPg.ReturnToLoginPage(); // Проверка блокировки (если блокировка, возврат на форму входа)
+                await App.RootPg.ReturnToLoginPageIfSessionEnded(); // Проверка блокировки (если блокировка, возврат на форму входа)
             }
             catch { }
 
@@ -348,7 +348,7 @@ namespace ValsaTo
             lstOperationRee.ItemsSource = null;
             await App.RootPg.showWaitAsync2(this.DoOperationReeStartTo, this.DoOperationReeStartToOk, null, SlPopupPage, SlPopupShadowPage);
             isActive = false;
-            await App.RootPg.ReturnToLoginPage(); // Проверка блокировки (если блокировка, возврат на форму входа)
+            await App.RootPg.ReturnToLoginPageIfSessionEnded(); // Проверка блокировки (если блокировка, возврат на форму входа)
 
         } // OnButOperationReeMonthClicked
 

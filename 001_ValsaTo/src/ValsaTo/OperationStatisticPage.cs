@@ -440,12 +440,12 @@ namespace ValsaTo
 			}
 			catch { }
 
-			// The lock is released before ReturnToLoginPage is awaited. Any exception from either
+			// The lock is released before ReturnToLoginPageIfSessionEnded is awaited. Any exception from either
 			// call is swallowed, so isActive is always reset here.
 			isActive = false;
 			try
 			{
-				await App.RootPg.ReturnToLoginPage();
+				await App.RootPg.ReturnToLoginPageIfSessionEnded();
 			}
 			catch { }
 		}

@@ -211,7 +211,7 @@ namespace ValsaTo
             ShowPanel(StackLayoutAddressDetail);
             await App.RootPg.showWaitAsync2(DoPaymentOldTo, DoPaymentOldToOk, null, SlPopupPage, SlPopupShadowPage);
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         void OnPaymentOldSelected(object sender, SelectedItemChangedEventArgs e)
@@ -268,7 +268,7 @@ namespace ValsaTo
             await App.RootPg.showWaitAsync2(DoFindPaymentTo, DoFindPaymentToOk, null, SlPopupPage, SlPopupShadowPage);
             if (App.RootPg.IsWaitAfterPush) await Task.Delay(ConfigClass.waitAfterPush);
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         /// <summary>
@@ -307,7 +307,7 @@ namespace ValsaTo
             isActive = true;
             await App.RootPg.showWaitAsync2(DoRegionLoad, DoRegionLoadOk, null, SlPopupPage, SlPopupShadowPage);
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         public void DoRegionLoad()
@@ -350,7 +350,7 @@ namespace ValsaTo
             isActive = true;
             await App.RootPg.showWaitAsync2(DoCityLoad, DoCityLoadOk, null, SlPopupPage, SlPopupShadowPage);
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         public void DoCityLoad()
@@ -398,7 +398,7 @@ namespace ValsaTo
             await App.RootPg.showWaitAsync2(DoAddressSave, DoAddressSaveOk, null, SlPopupPage, SlPopupShadowPage);
             if (App.RootPg.IsWaitAfterPush) await Task.Delay(ConfigClass.waitAfterPush);
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         /// <summary>
@@ -441,7 +441,7 @@ namespace ValsaTo
             isActive = true;
             await App.RootPg.showWaitAsync2(DoAddressDelete, DoAddressDeleteOk, null, SlPopupPage, SlPopupShadowPage);
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         public void DoAddressDelete()

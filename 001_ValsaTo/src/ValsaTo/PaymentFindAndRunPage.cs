@@ -419,7 +419,7 @@ namespace ValsaTo
                     if (App.errortext != "")
                     {
                         pgPaymentLs = null;
-                        await App.RootPg.ReturnToLoginPage();
+                        await App.RootPg.ReturnToLoginPageIfSessionEnded();
                     }
                     else
                     {
@@ -454,12 +454,12 @@ namespace ValsaTo
             {
                 _recommended = "0";
                 await App.RootPg.showWaitAsync2(DoStartTransfer, null, null, SlPopupPage, SlPopupShadowPage);
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
             else //Выбор перевода клиенту
             {
                 await App.RootPg.showWaitAsync2(DoStartTransfer, null, null, SlPopupPage, SlPopupShadowPage);
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
         }
 
@@ -489,7 +489,7 @@ namespace ValsaTo
             else
             {
                 await App.RootPg.showWaitAsync2(DoOpenPaymentEntry, null, null, SlPopupPage, SlPopupShadowPage);
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
 
             // An optional delay after a push keeps the busy flag set so a second tap cannot push
@@ -557,7 +557,7 @@ namespace ValsaTo
             else
             {
                 await App.RootPg.showWaitAsync2(DoOpenPaymentEntry, null, null, SlPopupPage, SlPopupShadowPage);
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
 
             if (App.RootPg.IsWaitAfterPush)
@@ -620,7 +620,7 @@ namespace ValsaTo
             }
             isActive = false;
             lstSelectAllPayment.IsRefreshing = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         //Кнопка обновления списока всех платежных сценариев
@@ -637,7 +637,7 @@ namespace ValsaTo
             // Refresh reloads nothing; it only clears the busy and refreshing state.
             isActive = false;
             lstSelectAllPayment.IsRefreshing = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
 

@@ -570,7 +570,7 @@ namespace ValsaTo
             isActive = false;
             // Called after every attempt, whether it succeeded or failed.
             try
-            { await App.RootPg.ReturnToLoginPage(); }
+            { await App.RootPg.ReturnToLoginPageIfSessionEnded(); }
             catch
             {
             }
@@ -608,7 +608,7 @@ namespace ValsaTo
                 await Task.Delay(ConfigClass.waitAfterPush);
             isActive = false;
             try
-            { await App.RootPg.ReturnToLoginPage(); }
+            { await App.RootPg.ReturnToLoginPageIfSessionEnded(); }
             catch
             {
             }
@@ -639,7 +639,7 @@ namespace ValsaTo
                 if (App.errortext != "")
                 {
                     pageWBasket = null;
-                    await App.RootPg.ReturnToLoginPage();
+                    await App.RootPg.ReturnToLoginPageIfSessionEnded();
                 }
                 else
                 {
@@ -669,7 +669,7 @@ namespace ValsaTo
                 return;
             isActive = true;
             App.RootPg.showSourcePaymentViewDialog("0", SetSelectedDataReturnSource, SlPopupPage, SlPopupShadowPage);
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
             isActive = false;
         }
 

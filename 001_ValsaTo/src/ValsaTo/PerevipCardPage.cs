@@ -515,7 +515,7 @@ namespace ValsaTo
 				await Task.Delay(ConfigClass.waitAfterPush);
 
 			isActive = false;
-			await App.RootPg.ReturnToLoginPage();
+			await App.RootPg.ReturnToLoginPageIfSessionEnded();
 		}
 
 

@@ -238,7 +238,7 @@ namespace ValsaTo
             isActive = false;
             // Runs on every path, success, failure or no item selected, after the guard is
             // released.
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         public void ShowStaticWaitPage()

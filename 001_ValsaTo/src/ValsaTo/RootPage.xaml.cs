@@ -750,7 +750,7 @@ namespace ValsaTo
             App.SetPopupStack(slPopup, slShadow);
         }
 
-        public async System.Threading.Tasks.Task ReturnToLoginPage()
+        public async System.Threading.Tasks.Task ReturnToLoginPageIfSessionEnded()
         {
             // A null error text means there is nothing to inspect. The empty string passes this
             // check and then matches no phrase.
@@ -803,7 +803,7 @@ namespace ValsaTo
         /// <summary>
         /// Routes a menu item name to its page. Each page is built behind a wait overlay, its
         /// loader runs on a background thread through showWaitAsync2, and the page is pushed only
-        /// if App.errortext stays empty. Otherwise the error dialog is shown and ReturnToLoginPage
+        /// if App.errortext stays empty. Otherwise the error dialog is shown and ReturnToLoginPageIfSessionEnded
         /// decides whether the session has ended. An unknown itemName pushes nothing. Because this
         /// is async void, exceptions are not seen by the caller.
         /// </summary>
@@ -902,7 +902,7 @@ namespace ValsaTo
                         if (App.errortext != "")
                         {
                             pageCards = null;
-                            await App.RootPg.ReturnToLoginPage();
+                            await App.RootPg.ReturnToLoginPageIfSessionEnded();
                         }
                         else
                         {
@@ -935,7 +935,7 @@ namespace ValsaTo
                         if (App.errortext != "")
                         {
                             pageAccounts = null;
-                            await App.RootPg.ReturnToLoginPage();
+                            await App.RootPg.ReturnToLoginPageIfSessionEnded();
                         }
                         else
                         {
@@ -967,7 +967,7 @@ namespace ValsaTo
                         if (App.errortext != "")
                         {
                             pageWOperation = null;
-                            await App.RootPg.ReturnToLoginPage();
+                            await App.RootPg.ReturnToLoginPageIfSessionEnded();
                         }
                         else
                         {
@@ -1013,7 +1013,7 @@ namespace ValsaTo
                         if (App.errortext != "")
                         {
                             pageWPaymentType = null;
-                            await App.RootPg.ReturnToLoginPage();
+                            await App.RootPg.ReturnToLoginPageIfSessionEnded();
                         }
                         else
                         {
@@ -1057,7 +1057,7 @@ namespace ValsaTo
                         if (App.errortext != "")
                         {
                             pagePaymentOnce = null;
-                            await App.RootPg.ReturnToLoginPage();
+                            await App.RootPg.ReturnToLoginPageIfSessionEnded();
                         }
                         else
                         {
@@ -1100,7 +1100,7 @@ namespace ValsaTo
                         if (App.errortext != "")
                         {
                             pageCreateMobilePayment = null;
-                            await App.RootPg.ReturnToLoginPage();
+                            await App.RootPg.ReturnToLoginPageIfSessionEnded();
                         }
                         else
                         {
@@ -1172,7 +1172,7 @@ namespace ValsaTo
                         if (App.errortext != "")
                         {
                             pageWDeposit = null;
-                            await App.RootPg.ReturnToLoginPage();
+                            await App.RootPg.ReturnToLoginPageIfSessionEnded();
                         }
                         else
                         {
@@ -1205,7 +1205,7 @@ namespace ValsaTo
                         if (App.errortext != "")
                         {
                             pageWCredit = null;
-                            await App.RootPg.ReturnToLoginPage();
+                            await App.RootPg.ReturnToLoginPageIfSessionEnded();
                         }
                         else
                         {
@@ -1239,7 +1239,7 @@ namespace ValsaTo
                         if (App.errortext != "")
                         {
                             pageWRequest = null;
-                            await App.RootPg.ReturnToLoginPage();
+                            await App.RootPg.ReturnToLoginPageIfSessionEnded();
                         }
                         else
                         {
@@ -1273,7 +1273,7 @@ namespace ValsaTo
                         if (App.errortext != "")
                         {
                             pageWDiscover = null;
-                            await App.RootPg.ReturnToLoginPage();
+                            await App.RootPg.ReturnToLoginPageIfSessionEnded();
                         }
                         else
                         {
@@ -1308,7 +1308,7 @@ namespace ValsaTo
                         if (App.errortext != "")
                         {
                             pageWSchedule = null;
-                            await App.RootPg.ReturnToLoginPage();
+                            await App.RootPg.ReturnToLoginPageIfSessionEnded();
                         }
                         else
                         {
@@ -1342,7 +1342,7 @@ namespace ValsaTo
                         if (App.errortext != "")
                         {
                             pageWStatistic = null;
-                            await App.RootPg.ReturnToLoginPage();
+                            await App.RootPg.ReturnToLoginPageIfSessionEnded();
                         }
                         else
                         {
@@ -1377,7 +1377,7 @@ namespace ValsaTo
                         if (App.errortext != "")
                         {
                             pageWBasket = null;
-                            await App.RootPg.ReturnToLoginPage();
+                            await App.RootPg.ReturnToLoginPageIfSessionEnded();
                         }
                         else
                         {
@@ -1411,7 +1411,7 @@ namespace ValsaTo
                         if (App.errortext != "")
                         {
                             pageWDebt = null;
-                            await App.RootPg.ReturnToLoginPage();
+                            await App.RootPg.ReturnToLoginPageIfSessionEnded();
                         }
                         else
                         {
@@ -1445,7 +1445,7 @@ namespace ValsaTo
                         if (App.errortext != "")
                         {
                             pageWDivision = null;
-                            await App.RootPg.ReturnToLoginPage();
+                            await App.RootPg.ReturnToLoginPageIfSessionEnded();
                         }
                         else
                         {
@@ -1480,7 +1480,7 @@ namespace ValsaTo
                         if (App.errortext != "")
                         {
                             pageWBankomat = null;
-                            await App.RootPg.ReturnToLoginPage();
+                            await App.RootPg.ReturnToLoginPageIfSessionEnded();
                         }
                         else
                         {
@@ -1525,7 +1525,7 @@ namespace ValsaTo
                         if (App.errortext != "")
                         {
                             pageWUserMessage = null;
-                            await App.RootPg.ReturnToLoginPage();
+                            await App.RootPg.ReturnToLoginPageIfSessionEnded();
                         }
                         else
                         {
@@ -1561,7 +1561,7 @@ namespace ValsaTo
                         if (App.errortext != "")
                         {
                             pageWUserInfo = null;
-                            await App.RootPg.ReturnToLoginPage();
+                            await App.RootPg.ReturnToLoginPageIfSessionEnded();
                         }
                         else
                         {
@@ -1602,7 +1602,7 @@ namespace ValsaTo
                             // The camera branch waits three seconds before the session check,
                             // which leaves the error dialog visible for a moment first.
                             await System.Threading.Tasks.Task.Delay(3000);
-                            await App.RootPg.ReturnToLoginPage();
+                            await App.RootPg.ReturnToLoginPageIfSessionEnded();
                         }
                         else
                         {
@@ -1648,7 +1648,7 @@ namespace ValsaTo
                         if (App.errortext != "")
                         {
                             pageWExchange = null;
-                            await App.RootPg.ReturnToLoginPage();
+                            await App.RootPg.ReturnToLoginPageIfSessionEnded();
                         }
                         else
                         {
@@ -1683,7 +1683,7 @@ namespace ValsaTo
                         if (App.errortext != "")
                         {
                             pageWSafe = null;
-                            await App.RootPg.ReturnToLoginPage();
+                            await App.RootPg.ReturnToLoginPageIfSessionEnded();
                         }
                         else
                         {

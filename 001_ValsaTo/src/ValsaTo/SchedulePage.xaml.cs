@@ -567,7 +567,7 @@ namespace ValsaTo
             await App.RootPg.showWaitAsync2(ActionCurrentScheduleTo, ActionCurrentScheduleToOk, null, SlPopupPage, SlPopupShadowPage);
             isActive = false;
 
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
         public async void OnButOperationStopClicked(object sender, EventArgs e)
         {
@@ -582,7 +582,7 @@ namespace ValsaTo
             await App.RootPg.showWaitAsync2(ActionCurrentScheduleTo, ActionCurrentScheduleToOk, null, SlPopupPage, SlPopupShadowPage);
             isActive = false;
 
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
         public async void OnButPaymentCopyClicked(object sender, EventArgs e)
         {
@@ -618,7 +618,7 @@ namespace ValsaTo
                 if (App.errortext != "")
                 {
                     pgPaymentLs = null;
-                    await App.RootPg.ReturnToLoginPage();
+                    await App.RootPg.ReturnToLoginPageIfSessionEnded();
                 }
                 else
                 {
@@ -637,7 +637,7 @@ namespace ValsaTo
             }
             isActive = false;
 
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
         public async void OnListOperationRefresh(object sender, EventArgs e)
         {
@@ -655,7 +655,7 @@ namespace ValsaTo
             isActive = false;
             lstOperation.IsRefreshing = false;
 
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
         public void SetActionSchedule()
         {
@@ -696,7 +696,7 @@ namespace ValsaTo
             await App.RootPg.showWaitAsync2(ActionCurrentScheduleTo, ActionCurrentScheduleToOk, null, SlPopupPage, SlPopupShadowPage);
             isActive = false;
 
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
         /// <summary>
         /// Runs as the work step of showWaitAsync2. The result is passed through SetRequestResult;

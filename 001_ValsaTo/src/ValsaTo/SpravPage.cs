@@ -302,7 +302,7 @@ namespace ValsaTo
 			// stays on screen.
 			isActive = false;
 
-			await App.RootPg.ReturnToLoginPage();
+			await App.RootPg.ReturnToLoginPageIfSessionEnded();
 		}
 
 
@@ -415,7 +415,7 @@ namespace ValsaTo
 
 			lstSprav.IsRefreshing = false;
 
-			await App.RootPg.ReturnToLoginPage();
+			await App.RootPg.ReturnToLoginPageIfSessionEnded();
 		}
 
 		/// <Summary>
@@ -455,7 +455,7 @@ namespace ValsaTo
 
 			isActive = false;
 
-			await App.RootPg.ReturnToLoginPage();
+			await App.RootPg.ReturnToLoginPageIfSessionEnded();
 		}
 
 		// Процедуры вызова справок-выписок ДБО

@@ -192,7 +192,7 @@ namespace ValsaTo
                         DoLoad();
                         if (App.RootPg.GetRequestResult() != "OK")
                         {
-                            await App.RootPg.ReturnToLoginPage();
+                            await App.RootPg.ReturnToLoginPageIfSessionEnded();
                             return;
                         }
                         DoLoadClientCardOk();
@@ -635,7 +635,7 @@ namespace ValsaTo
                     if (App.errortext != ""){
                         pageWCanera = null;
                         await Task.Delay(3000);
-                        await App.RootPg.ReturnToLoginPage();
+                        await App.RootPg.ReturnToLoginPageIfSessionEnded();
                     }else{
                         await Navigation.PushAsync(pageWCanera);
                     }
@@ -1467,7 +1467,7 @@ namespace ValsaTo
 
         /// <summary>
         /// Opens the account certificate page when the request result is "OK". After that it always
-        /// calls ReturnToLoginPage.
+        /// calls ReturnToLoginPageIfSessionEnded.
         /// </summary>
         private async void Do_Sprav_Start()
         {
@@ -1491,7 +1491,7 @@ namespace ValsaTo
             }
             isActive = false;
             try{
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }catch{
             }
             ClearStaticWaitPage();
@@ -1661,7 +1661,7 @@ namespace ValsaTo
             // the operations page.
             if (App.errortext != ""){
                 pageOper = null;
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }else{
                 pageOper.DoOperationOk();
                 await Navigation.PushAsync(pageOper);

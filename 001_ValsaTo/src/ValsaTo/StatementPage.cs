@@ -249,7 +249,7 @@ namespace ValsaTo
             // This runs after every refresh, whether the load succeeded or failed.
             try
             {
-                await App.RootPg.ReturnToLoginPage();
+                await App.RootPg.ReturnToLoginPageIfSessionEnded();
             }
             catch { }
         }

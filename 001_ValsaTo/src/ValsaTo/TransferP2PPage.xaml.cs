@@ -471,7 +471,7 @@ namespace ValsaTo
 
 
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
             return;
         }
 

@@ -392,7 +392,7 @@ namespace ValsaTo
             // Reached after success, after a request failure and when no card is set. In every
             // case the app then goes back to the login page.
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
 
         }
 

@@ -268,7 +268,7 @@ namespace ValsaTo
             }
             await App.RootPg.showWaitAsync2(DoLoginChange, DoLoginChangeOk, null, SlPopupPage, SlPopupShadowPage);
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         public void DoLoginChange()
@@ -314,7 +314,7 @@ namespace ValsaTo
             }
             await App.RootPg.showWaitAsync2(DoPasswordChange, DoPasswordChangeOk, null, SlPopupPage, SlPopupShadowPage);
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         public void DoPasswordChange()
@@ -348,7 +348,7 @@ namespace ValsaTo
             }
             await App.RootPg.showWaitAsync2(DoApprovePassword, DoApprovePasswordOk, null, SlPopupPage, SlPopupShadowPage);
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         public void DoApprovePassword()
@@ -385,7 +385,7 @@ namespace ValsaTo
             isActive = true;
             await App.RootPg.showWaitAsync2(DoManyDevices, null, DoManyDevicesErr, SlPopupPage, SlPopupShadowPage);
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         public void DoManyDevices()
@@ -552,7 +552,7 @@ namespace ValsaTo
             }
             await App.RootPg.showWaitAsync2(DoNotify, DoNotifyOk, null, SlPopupPage, SlPopupShadowPage);
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         public void DoNotify()

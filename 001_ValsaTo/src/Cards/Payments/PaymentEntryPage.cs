@@ -1763,7 +1763,7 @@ namespace Cards.Payments
         public async void OnPaymentBack_Callback()
         {
             DoShowPaySources();
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         private async void OnPaymentCancelled(object sender, EventArgs e)
@@ -1807,8 +1807,8 @@ namespace Cards.Payments
             if (App.RootPg.IsWaitAfterPush)
             { await Task.Delay(DalroNo.ConfigClass.waitAfterPush); }
             isActive = false;
-            // Every main action ends with ReturnToLoginPage once the guard is released.
-            await App.RootPg.ReturnToLoginPage();
+            // Every main action ends with ReturnToLoginPageIfSessionEnded once the guard is released.
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         public async void DoOnPaymentNext()
@@ -1828,7 +1828,7 @@ namespace Cards.Payments
             if (App.RootPg.IsWaitAfterPush)
             { await Task.Delay(DalroNo.ConfigClass.waitAfterPush); }
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         private async void OnPaymentAddToBasket(object sender, EventArgs e)
@@ -1839,7 +1839,7 @@ namespace Cards.Payments
             if (App.RootPg.IsWaitAfterPush)
             { await Task.Delay(DalroNo.ConfigClass.waitAfterPush); }
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         private async void OnPaymentAddToSchedule(object sender, EventArgs e)
@@ -1861,7 +1861,7 @@ namespace Cards.Payments
             if (App.RootPg.IsWaitAfterPush)
             { await Task.Delay(DalroNo.ConfigClass.waitAfterPush); }
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         private async void OnApproveExecute(object sender, EventArgs e)
@@ -1872,7 +1872,7 @@ namespace Cards.Payments
             if (App.RootPg.IsWaitAfterPush)
             { await Task.Delay(DalroNo.ConfigClass.waitAfterPush); }
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         private async void OnApproveScheduleExecute(object sender, EventArgs e)
@@ -1883,7 +1883,7 @@ namespace Cards.Payments
             if (App.RootPg.IsWaitAfterPush)
             { await Task.Delay(DalroNo.ConfigClass.waitAfterPush); }
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         private void OnOtpCompleted(object sender, EventArgs e)
@@ -1929,7 +1929,7 @@ namespace Cards.Payments
             if (App.RootPg.IsWaitAfterPush)
             { await Task.Delay(DalroNo.ConfigClass.waitAfterPush); }
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         private async void OnPaymentGoToMain(object sender, EventArgs e)
@@ -1965,7 +1965,7 @@ namespace Cards.Payments
             if (App.RootPg.IsWaitAfterPush)
             { await Task.Delay(DalroNo.ConfigClass.waitAfterPush); }
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         private async void OnPaymentGoToSchedule(object sender, EventArgs e)
@@ -1987,7 +1987,7 @@ namespace Cards.Payments
             if (App.RootPg.IsWaitAfterPush)
             { await Task.Delay(DalroNo.ConfigClass.waitAfterPush); }
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         /// <summary>
@@ -2020,7 +2020,7 @@ namespace Cards.Payments
             if (App.RootPg.IsWaitAfterPush)
             { await Task.Delay(DalroNo.ConfigClass.waitAfterPush); }
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         /// <summary>
@@ -2095,7 +2095,7 @@ namespace Cards.Payments
             if (App.RootPg.IsWaitAfterPush)
             { await Task.Delay(DalroNo.ConfigClass.waitAfterPush); }
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         public async void OnEntryPaymentSelected(object sender, EventArgs e)
@@ -2113,7 +2113,7 @@ namespace Cards.Payments
             if (App.RootPg.IsWaitAfterPush)
             { await Task.Delay(DalroNo.ConfigClass.waitAfterPush); }
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         public async void OnListRefresh(object sender, EventArgs e)
@@ -2130,7 +2130,7 @@ namespace Cards.Payments
             if (App.RootPg.IsWaitAfterPush)
             { await Task.Delay(DalroNo.ConfigClass.waitAfterPush); }
             isActive = false;
-            await App.RootPg.ReturnToLoginPage();
+            await App.RootPg.ReturnToLoginPageIfSessionEnded();
         }
 
         public void OnReturnClicked(object sender, EventArgs e)
