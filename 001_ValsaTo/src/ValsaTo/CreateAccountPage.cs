@@ -504,15 +504,15 @@ namespace ValsaTo
                 return;
             }
             //  
-            String perr = "123";
-            String pid = "1";
+            String pReqId = "123";
+            String pNotSms = "1";
             
-            this_requests_archive.RequestAccount(pcurrsourceitem, sprVCardCurrency_Id.Text, out perr, out pid);
+            this_requests_archive.RequestAccount(pcurrsourceitem, sprVCardCurrency_Id.Text, out pReqId, out pNotSms);
 
-            // RequestAccount signals success by leaving perr non-empty; an empty perr takes the
+            // RequestAccount signals success by leaving pReqId non-empty; an empty pReqId takes the
             // error branch and shows App.errortext. The starting value "123" is always overwritten
             // by the out parameter, so only what RequestAccount writes decides the branch.
-            if (perr != "")
+            if (pReqId != "")
             {
                 // The agreement prompt goes into SlPopupPage with ClosePage as its callback, and
                 // the help page is then pushed over it. The customer reads the reference document
