@@ -159,7 +159,7 @@ namespace DalroNo
         /// Fills typeItemCollection with per-payee totals for a date range. The collection is
         /// cleared first, so it is empty after any failure.
         /// </summary>
-        public static void PieChartLoad( ObservableCollection<OperationItemClass> typeItemCollection, string vd1, string vd2, out string vResult, out string vClientError, out string vInternalError)
+        public static void PieChartLoad( ObservableCollection<OperationItemClass> typeItemCollection, string vdTo, string vdFrom, out string vResult, out string vClientError, out string vInternalError)
         {
 
             vResult = "";
@@ -172,8 +172,8 @@ namespace DalroNo
                 new KeyValuePair<string, string>("appdata[controller]", "ClientOperation"),
                 new KeyValuePair<string, string>("appdata[method]", "registryArchiveData"),
                 new KeyValuePair<string, string>("command", "whatipay"),
-                new KeyValuePair<string, string>("d1", vd2),
-                new KeyValuePair<string, string>("d2", vd1),
+                new KeyValuePair<string, string>("d1", vdFrom),
+                new KeyValuePair<string, string>("d2", vdTo),
             });
 
             string sServerURL = ConfigClass.ServerAddress + "id=" + ConfigClass.ticket;
