@@ -1144,7 +1144,7 @@ namespace ValsaTo
             }
             // StrToMoneyIntStr turns the shown amount into an integer string. Both "" and "0" are
             // rejected before anything is sent.
-            vAmount = CommUtilsClass.StrToMoneyIntStr((entAmount.Text ?? entAmount.FormattedText?.ToString() ?? "").ToString());
+            vAmount = CommUtilsClass.StrToMoneyIntStr(entAmount.Text ?? entAmount.FormattedText?.ToString() ?? "");
             if ((vAmount == "") | (vAmount == "0"))
             {
                 App.RootPg.showAppMessage2(1, LocalesClass.GetMessage("PaymentAmountInput"), LocalesClass.GetMessage("ERROR"), LocalesClass.GetMessage("OK"), "", null, SlPopupPage, SlPopupShadowPage);

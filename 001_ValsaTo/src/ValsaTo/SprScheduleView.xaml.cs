@@ -303,8 +303,8 @@ namespace ValsaTo
 
         private void readControlData()
         {
-            if (!int.TryParse(slRadioTypeFirstPay.colIndex.ToString(), out vExecschedulenow)) { vExecschedulenow = 0; }
-            if (!int.TryParse(slRadioPayForOverdraft.GetSwitchData().ToString(), out vExecschedulecredit)) { vExecschedulecredit = 0; }
+            vExecschedulenow = slRadioTypeFirstPay.colIndex;
+            vExecschedulecredit = slRadioPayForOverdraft.GetSwitchData();
         }
 
         private void drawDataSchdule()
