@@ -71,6 +71,14 @@ namespace ValsaTo.Tests
                 screen = run.Host.Tap("Неактивные карты");
                 Assert.Contains("Неактивные карты (1)", screen);
                 Assert.Contains("4149 49** **** 3456", screen);
+
+                // With the bank out of reach the section stays closed and its error stays shown.
+                run.Host.Back();
+                run.Server.Stop();
+                run.Host.Tap("Меню");
+                screen = run.Host.Tap("Карты");
+                Assert.Contains("== StartPage ==", screen);
+                Assert.Contains("Нет связи с сервером", screen);
             }
         }
 

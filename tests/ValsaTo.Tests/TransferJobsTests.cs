@@ -148,6 +148,15 @@ namespace ValsaTo.Tests
                 run.Host.Tap("Меню");
                 run.Host.Tap("Обмен валют");
                 run.Host.Tap("Купить валюту");
+                // An amount over the balance is refused; the section still opens from the menu after it.
+                run.Host.Type("Сумма", "100000.00");
+                Assert.Contains("Недостаточно средств", run.Host.Tap("Далее"));
+                run.Host.Tap("OK");
+                run.Host.Back();
+                run.Host.Back();
+                run.Host.Tap("Меню");
+                Assert.Contains("== CurrencyExchangePage ==", run.Host.Tap("Обмен валют"));
+                run.Host.Tap("Купить валюту");
                 run.Host.Type("Сумма", "100.00");
                 run.Host.Tap("Далее");
                 string screen = run.Screen;

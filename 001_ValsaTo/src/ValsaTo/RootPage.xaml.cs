@@ -842,8 +842,10 @@ namespace ValsaTo
             }
 
             // The client address is cleared on every menu action, so no page inherits an address
-            // chosen on another page.
+            // chosen on another page. The error text is cleared too, so the checks below see only
+            // errors from this call.
             App.ClearClientAddress();
+            ClearWaitPageError();
 
             // clearSourcePayment set to false keeps the selected card as the payment source
             // (SetCurrentItemSource(1)); set to true, it starts with no source.
@@ -1096,7 +1098,7 @@ namespace ValsaTo
                             menuShad.IsVisible = false;
                         }
                         // No loader runs for this page, so App.errortext holds whatever was left
-                        // from earlier in this call. Nothing in this branch clears it.
+                        // from earlier in this call.
                         if (App.errortext != "")
                         {
                             pageCreateMobilePayment = null;
@@ -1728,8 +1730,12 @@ namespace ValsaTo
 
 
             // Whatever branch ran (but exit, whose question stays open), the popup last registered
-            // through App.SetPopupStack is hidden at the end. This also hides any error dialog that
-            // branch left showing.
+            // through App.SetPopupStack is hidden at the end, unless the branch left an error: its
+            // dialog stays open.
+            if (App.errortext != "")
+            {
+                return;
+            }
             if (App.slShadow != null)
             {
                 App.slShadow.IsVisible = false;
