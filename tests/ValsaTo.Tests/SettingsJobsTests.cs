@@ -66,7 +66,7 @@ namespace ValsaTo.Tests
             }
         }
 
-        // Two photos and the form (first with required fields left empty), sent with one photo missing; the next load shows them.
+        // Two photos and the form (first with required fields left empty, a comment in Cyrillic), sent with one photo missing; the next load shows them.
         [Fact]
         public void DocumentPhotosAndFormAreSent()
         {
@@ -80,6 +80,7 @@ namespace ValsaTo.Tests
                 run.Host.Tap("Далее");
                 run.Host.Tap("Далее");
                 run.Host.Type("name@example.com", "ivanov@mail.example");
+                run.Host.Type(run.Host.Items.SkipWhile(i => i.Text != "Комментарий").ElementAt(1).Number.ToString(), "Паспорт обновлен");
                 string screen = run.Host.Tap("Отправить данные");
                 Assert.Contains("Заполните на форме поля", screen);
                 Assert.Contains("Согласие на обработку данных", screen.Substring(screen.IndexOf("Заполните")));
@@ -92,8 +93,9 @@ namespace ValsaTo.Tests
                 var got = run.Client().images;
                 Assert.Equal(new[] { "1", "2", "4" }, got.Select(d => d.imageid).OrderBy(x => x));
                 Assert.All(got, d => Assert.Equal(("Иванов Иван Иванович", "2345678901"), (d.clientfio, d.clientinn)));
-                string form = Encoding.UTF8.GetString(Convert.FromBase64String(got.Single(d => d.imageid == "4").content));
+                string form = Encoding.GetEncoding("windows-1251").GetString(Convert.FromBase64String(got.Single(d => d.imageid == "4").content));
                 Assert.Contains("data email=ivanov@mail.example\n", form);
+                Assert.Contains("data comment=Паспорт обновлен\n", form);
                 Assert.Contains("data employment=2\n", form);
 
                 Assert.Contains("== StartPage ==", run.Host.Tap("OK"));
@@ -103,6 +105,7 @@ namespace ValsaTo.Tests
                 run.Host.Tap("Далее");
                 screen = run.Host.Tap("Далее");
                 Assert.Contains("{ivanov@mail.example}", screen);
+                Assert.Contains("{Паспорт обновлен}", screen);
                 Assert.Contains("= Предприниматель", screen);
             }
         }

@@ -1095,7 +1095,7 @@ namespace ValsaTo
 			Encoding sourceE = Encoding.UTF8;
 			Encoding targetE = Encoding.GetEncoding("windows-1251");
 			byte[] byteData = sourceE.GetBytes(sourceData);
-			Encoding.Convert(sourceE, targetE, byteData);
+			byteData = Encoding.Convert(sourceE, targetE, byteData);
 			
 			CommUtilsClass.SetAppProperty(vCurrentImage.ToString() + "_raldavoformfilecontext", Convert.ToBase64String(byteData));
 			

@@ -74,12 +74,13 @@ namespace BankServer
             return J.Ok(new { img });
         }
 
-        /// <summary>The app sends a form as base64 of its lines "data name=value".</summary>
+        /// <summary>The app sends a form as base64 of its lines "data name=value", in Windows-1251 as it gets forms.</summary>
         static Dictionary<string, string> FormValues(string content)
         {
             var values = new Dictionary<string, string>();
             if (string.IsNullOrEmpty(content)) return values;
-            foreach (var line in Encoding.UTF8.GetString(Convert.FromBase64String(content)).Split('\n'))
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+            foreach (var line in Encoding.GetEncoding("windows-1251").GetString(Convert.FromBase64String(content)).Split('\n'))
             {
                 int eq = line.IndexOf('=');
                 if (line.StartsWith("data ") && eq > 5) values[line.Substring(5, eq - 5)] = line.Substring(eq + 1);
