@@ -166,18 +166,18 @@ namespace DalroNo
             HttpContent content = null;
             Uri httpUri = new Uri(serverUrl);
 
-            // Only an empty string selects form data; null JSON reaches StringContent, which
-            // throws inside the try and returns an error string.
-            if (jsonData == "")
-            {
-                content = formData;
-            }
-            else
-            {
-                content = new StringContent(jsonData, Encoding.UTF8, "application/json");
-            }
             try
             {
+                // Only an empty string selects form data; null JSON reaches StringContent, which
+                // throws inside the try and returns an error string.
+                if (jsonData == "")
+                {
+                    content = formData;
+                }
+                else
+                {
+                    content = new StringContent(jsonData, Encoding.UTF8, "application/json");
+                }
                 // Send request
                 if (ConfigClass.timeValue != null)
                 {
