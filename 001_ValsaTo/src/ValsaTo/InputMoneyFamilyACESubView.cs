@@ -148,7 +148,7 @@ namespace ValsaTo
 		#region public RU: Функция LoadCounters
 		/// <summary>
 		/// Stores the raw counters string and drops any counters already shown. ShowCounterById
-		/// later reads and trims this stored string.
+		/// later reads this stored string.
 		/// </summary>
 		public void LoadCounters(string vValue)
         {
@@ -183,13 +183,12 @@ namespace ValsaTo
             catch
             {
             }
-            // Removes the leading count field. The field is cut from the stored string, so each
-            // later call sees a shorter string.
-            vCountersValue = vCountersValue.Substring(vCountersValue.IndexOf(";") + 1,
+            // Removes the leading count field. The stored string is left whole for the next call.
+            string sCountersData = vCountersValue.Substring(vCountersValue.IndexOf(";") + 1,
                 vCountersValue.Length - vCountersValue.IndexOf(";") - 1);
 
             string[] arrayOfString;
-            arrayOfString = vCountersValue.Split(new char[] { ';' });
+            arrayOfString = sCountersData.Split(new char[] { ';' });
 
             string vItemData = "";
             int vItemDataCnt = 0;
