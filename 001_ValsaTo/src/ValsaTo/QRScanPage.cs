@@ -220,7 +220,6 @@ namespace ValsaTo
                 isActive = false;
                 Navigation.RemovePage(this);
             });
-            isActive = false;
         }
 
 
