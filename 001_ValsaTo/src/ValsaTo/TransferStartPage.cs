@@ -462,14 +462,13 @@ namespace ValsaTo
                 return;
             }
 
-            pcurritem = (OperationItemClass)((ListView)sender).SelectedItem;
-
             if (isActive)
             {
                 return;
             }
 
             isActive = true;
+            pcurritem = (OperationItemClass)((ListView)sender).SelectedItem;
 
             vType = "2";
             try
