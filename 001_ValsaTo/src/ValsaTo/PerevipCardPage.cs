@@ -510,7 +510,7 @@ namespace ValsaTo
 				ClearStaticWaitPage();
 			}
 			// This tail runs whenever a request was attempted, and also when no card was selected.
-			// It ends by returning to the login page.
+			// It ends by returning to the login page if the error text says the session ended.
 			if (App.RootPg.IsWaitAfterPush)
 				await Task.Delay(ConfigClass.waitAfterPush);
 
